@@ -1,0 +1,7 @@
+namespace Allabex.Web.ArmRuk
+{
+    public partial class DocPrint
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
