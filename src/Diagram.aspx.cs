@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using Base;
 using Infragistics.UltraChart.Shared.Styles;
 namespace Allabex.Web.ArmRuk
 {        
@@ -24,7 +23,7 @@ namespace Allabex.Web.ArmRuk
         Hashtable types = new Hashtable();
         protected void Page_Load(object sender, EventArgs e)
         {
-            Base.Base.CheckConnection();
+            Base.CheckConnection();
 
             types["s_f_in1"]  = "Остаток на начало дня";
             types["s_f_out"] =  "Остаток на конец дня";
@@ -196,7 +195,7 @@ namespace Allabex.Web.ArmRuk
         {
             DateTime b = curr.AddMonths(-pM);
             b = b.AddDays(-pD);
-            System.Data.DataSet ds = Base.DiagramData.GetData(b, curr);
+            System.Data.DataSet ds = DiagramData.GetData(b, curr);
             if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 return;
 
@@ -206,7 +205,7 @@ namespace Allabex.Web.ArmRuk
             for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
             {
                 dt.Columns.Add(Convert.ToDateTime(R[i]["date"]).ToShortDateString(), Type.GetType("System.Int64"));
-                o[i] = Base.DiagramData.GetDocValue((int)R[i]["link"], type);
+                o[i] = DiagramData.GetDocValue((int)R[i]["link"], type);
             }
 
             dt.Columns.Add("Label", Type.GetType("System.String"));

@@ -26,7 +26,7 @@ namespace Allabex.Web.ArmRuk
                     exec dbo.SIGNGETTEXT @ObjCode ='{1}', @RID = @RID, @Mode = 'SIGN'
                   commit", ObjLink, ObjCode.Replace("'", "''"));
 
-            DataSet ds = Base.SqlCommon.ExecuteDataSet(c, sql);
+            DataSet ds = SqlCommon.ExecuteDataSet(c, sql);
             if (ds.Tables.Count != 0 && ds.Tables[0].Rows.Count > 0)
                 return ds.Tables[0].Rows[0]["text"].ToString();
             return "";
@@ -43,7 +43,7 @@ namespace Allabex.Web.ArmRuk
                     drop table #abc
                 commit", ObjLink, ObjCode.Replace("'", "''"), Sign.Replace("'", "''"));
 
-            DataSet ds = Base.SqlCommon.ExecuteDataSet(c, sql);
+            DataSet ds = SqlCommon.ExecuteDataSet(c, sql);
         }
         public static DataTable GetSignStatus(string Server, string Database, string ObjCode, int ObjLink)
         {
@@ -60,7 +60,7 @@ namespace Allabex.Web.ArmRuk
                     drop table #ttt
                   rollback", ObjLink, ObjCode.Replace("'", "''"));
 
-            DataSet ds = Base.SqlCommon.ExecuteDataSet(c, sql);
+            DataSet ds = SqlCommon.ExecuteDataSet(c, sql);
             if (ds.Tables.Count != 0 && ds.Tables[0].Rows.Count > 0)
                 return ds.Tables[0];
             return null;
@@ -75,7 +75,7 @@ namespace Allabex.Web.ArmRuk
                     exec doc_select @cObjCode='{1}', @nLink={0}
                 rollback", ObjLink, ObjCode.Replace("'", "''"));
 
-            return Base.SqlCommon.ExecuteDataSet(c, sql);
+            return SqlCommon.ExecuteDataSet(c, sql);
         }
         
     }

@@ -6,9 +6,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Base;
 using System.Xml.XPath;
-using Allabex.SqlClient;
 using AjaxPro;
 
 namespace Allabex.Web.ArmRuk
@@ -38,7 +36,7 @@ namespace Allabex.Web.ArmRuk
         protected void Page_Load(object sender, System.EventArgs e)
         {
 
-            Base.Base.CheckConnection();
+            Base.CheckConnection();
             Page.Response.Cache.SetCacheability(HttpCacheability.NoCache);
             Utility.RegisterTypeForAjax(typeof(UserSettings));
             if (IsPostBack)

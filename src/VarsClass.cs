@@ -1,5 +1,4 @@
 using System;
-using Base;
 using System.Data;
 using System.Data.SqlClient;
 

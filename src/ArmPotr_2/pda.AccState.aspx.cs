@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Allabex.Web.ArmSpecial;
 
 namespace Allabex.Web.ArmRuk
 {

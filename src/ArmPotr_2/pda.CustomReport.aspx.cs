@@ -12,7 +12,6 @@ using Microsoft.ApplicationBlocks.Data;
 
 using System.IO;
 using Allabex.Core.Functions;
-using Allabex.Core.Allabex.auth;
 using Allabex.Core.Repmaker;
 using Infragistics.WebUI.UltraWebTab;
 using cc=Allabex.CellConvert;
@@ -311,7 +310,7 @@ namespace Allabex.Web.ArmRuk
       string repPath = PathProvider.MapPhisicalRepGen(false, link.ToString());
 
         Logger.Debug("Формат генерируемых отчётов - HTML.");
-        rep.reportType = 4;
+        rep.reportType = Repmaker.ReportType.HTML;
         rep.HTML_settings.DocumentTitle = lblTitle.Text;
         rep.HTML_settings.ScalableWidth = 100;
         if (browser.Contains("Opera/9"))

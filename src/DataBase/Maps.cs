@@ -359,8 +359,7 @@ namespace Allabex.Web.ArmRuk
 					nameCorr = ColorToNameCorr[color.ToString()].ToString();
 				}
 				
-				DataSet ds = SqlCommon.ExecuteDataSet(connectionString, mapReportGridProc);
-				return GetInfoFromDS(ds, corr);
+				return GetInfoFromDS(SqlCommon.ExecuteDataSet(connectionString, mapReportGridProc), corr);
 			}
 			catch (Exception e)
 			{

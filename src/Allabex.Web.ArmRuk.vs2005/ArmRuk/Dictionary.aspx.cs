@@ -8,7 +8,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Web.Caching;
 
-using Allabex.DirectumPDA;
 
 namespace Allabex.Web.ArmRuk
 {

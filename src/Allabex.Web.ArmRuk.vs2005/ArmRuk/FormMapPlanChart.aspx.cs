@@ -10,8 +10,6 @@ using System.IO;
 
 using Infragistics.UltraChart.Resources;
 using Infragistics.UltraChart.Resources.Appearance;
-using Infragistics.UltraChart.Core.Filters;
-using Infragistics.UltraChart.Shared.Graph;
 using Infragistics.UltraChart.Shared.Styles;
 
 namespace Allabex.Web.ArmRuk

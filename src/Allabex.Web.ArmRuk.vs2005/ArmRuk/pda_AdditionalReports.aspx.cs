@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Data;
 
-using Allabex.DirectumPDA;
 
 namespace Allabex.Web.ArmRuk
 {

@@ -22,7 +22,7 @@ namespace Allabex.Web.ArmRuk
             string value = "-1;-1";
 
             ClientScript.RegisterHiddenField(hidden, value);
-            string chk = Allabex.Lib.SqlCommon.GetScalar("if(object_id('stat')is null)select 0 else select 1");
+            string chk = SqlCommon.GetScalar("if(object_id('stat')is null)select 0 else select 1");
             if ((chk == null) || (chk.Trim() == "0"))
             {
                 btInpayments.Visible = false;
@@ -48,9 +48,9 @@ namespace Allabex.Web.ArmRuk
             KoordXY.Text = "X:0  Y:0";
 
             lbDate.Text = string.Format("{0} [{1} - {2}]",
-                        Allabex.Lib.CustomDateTime.ConvertToDMYP(d.Current, Allabex.Lib.CustomDateTime.DF.YMD),
-                        Allabex.Lib.CustomDateTime.ConvertToDMYP(d.Begin, Allabex.Lib.CustomDateTime.DF.YMD),
-                        Allabex.Lib.CustomDateTime.ConvertToDMYP(d.End, Allabex.Lib.CustomDateTime.DF.YMD)
+                        CustomDateTime.ConvertToDMYP(d.Current, CustomDateTime.DF.YMD),
+                        CustomDateTime.ConvertToDMYP(d.Begin, CustomDateTime.DF.YMD),
+                        CustomDateTime.ConvertToDMYP(d.End, CustomDateTime.DF.YMD)
               );
             MapManager.Instance.startDate = d.Begin;
             MapManager.Instance.endDate = d.End;
@@ -159,7 +159,7 @@ namespace Allabex.Web.ArmRuk
             System.Data.DataSet ds;
             try
             {
-                ds = Allabex.Lib.SqlCommon.ExecuteDataSet(string.Format("exec armmenuget {0},{1}", Base.Vars.User.UID, color));
+                ds = SqlCommon.ExecuteDataSet(string.Format("exec armmenuget {0},{1}", Base.Vars.User.UID, color));
                 Logger.Debug("Выборка данных");
             }
             catch (Exception e)

@@ -8,11 +8,8 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Data.SqlClient;
 
-using Allabex.Lib;
 using Allabex.CellConvert;
-using Allabex.Core.Classes;
 using Allabex.Core.Repmaker;
-using Allabex.Core.Config;
 
 using System.IO;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Xml;
 using Microsoft.ApplicationBlocks.Data;
 using System.Collections;
 using log4net;
-using Vars = Base.Vars;
 
 namespace Allabex.Web.ArmRuk
 {
@@ -15,6 +14,8 @@ namespace Allabex.Web.ArmRuk
     /// </summary>
     public class SqlCommon
     {
+        private static VarsClass Vars { get { return Base.Vars; } }
+
         public static string GetScalar(string queryString)
         {
             return ExecuteScalar(Vars.ConnectionString, queryString);
