@@ -6,7 +6,7 @@ CREATE TABLE armNastr(
 INSERT INTO armNastr VALUES (0, '40201810000000000001', 'Примерная область', 1,
     '<div class="weather">Погода: -5 °C, облачно</div>',
     'ARM_REPORTS', '', 'localhost.budget', 'images\map\region.png', '\images\map\region.png',
-    1, 1, 1, 'http://127.0.0.1:8080/stubs-regions.html', 1)
+    1, 1, 1, 'Report/', 1)
 GO
 CREATE TABLE armReportsFromCP(link int, name varchar(200), type int, path varchar(500))
 GO

@@ -5,7 +5,6 @@
     <meta http-equiv="Content-Type" content="text/html; charset=utf-8" />
     <meta name="viewport" content="width=device-width" />
     <title><asp:Literal ID="pageTitle" runat="server" /></title>
-    <link rel="stylesheet" type="text/css" href="App_Themes/Desktop/style.css" />
 </head>
 <body>
     <form id="WebBudgetAuth" runat="server">

@@ -35,3 +35,113 @@ CREATE PROCEDURE set_val @obj varchar(30), @prop varchar(30), @user int, @value 
     DELETE FROM obj_props WHERE obj_code = @obj AND prop_code = @prop AND uid = @uid
     INSERT INTO obj_props VALUES (@obj, @prop, @uid, @value)
 GO
+-- Счета, корреспонденты, реестр документов
+CREATE TABLE s_account(link int primary key, account varchar(20), name varchar(200))
+CREATE TABLE s_corr(link int primary key, sname varchar(100), name varchar(250), caccount varchar(20))
+CREATE TABLE rem1(link int identity(1,1) primary key, object int, date datetime, number varchar(20), baccount int, bcorr int)
+-- Платежные документы: part/row - строка контрольной панели, corr - отправитель, corr3 - получатель, exec = 0 - не прошел контроль
+CREATE TABLE pay_docs(link int identity(1,1) primary key, date datetime, number varchar(20), sum_calc decimal(18,2), part int, row int,
+    subsidy int, exec int, baccount int, bcorr int, corr int, corr3 int)
+-- Выписки (форма 0512884) и сводки (0531775) за день
+CREATE TABLE d0512884(link int primary key, s_f_in1 decimal(18,2), s_inctgt decimal(18,2), s_incoth decimal(18,2), s_exp decimal(18,2), s_incu decimal(18,2),
+    s_ofr decimal(18,2), s_in decimal(18,2), s_inc decimal(18,2), s_a_exp decimal(18,2), s_out decimal(18,2), s_f_out decimal(18,2))
+CREATE TABLE d0531775(link int primary key, g_f_in1 decimal(18,2), g_m_in1 decimal(18,2), g_inc1 decimal(18,2), g_s_inc1 decimal(18,2), g_exp1 decimal(18,2),
+    g_s_exp1 decimal(18,2), g_s_lim1 decimal(18,2), g_o_lim1 decimal(18,2), g_f_out1 decimal(18,2), g_m_out1 decimal(18,2))
+CREATE TABLE sys_link(RID uniqueidentifier, link int)
+GO
+INSERT INTO s_objects(code, name, object_type) VALUES ('D0512884', 'Выписка из лицевого счета бюджета (ф.0512884)', 2),
+    ('DOCUMENTS_0531775', 'Сводка по кассовым операциям (ф.0531775)', 2)
+INSERT INTO s_account VALUES (1, '40201810000000000001', 'Счет бюджета области'), (2, '40201810000000000002', 'Счет бюджета города')
+INSERT INTO s_corr VALUES (1, 'Бюджет области', 'Финансовое управление Примерной области', '40201810000000000001'),
+    (2, 'УФК по области', 'Управление Федерального казначейства по Примерной области', '40101810000000010001'),
+    (3, 'Минфин России', 'Министерство финансов Российской Федерации', '40105810000000010001'),
+    (4, 'ООО "Вектор"', 'Общество с ограниченной ответственностью "Вектор"', '40702810400000001234'),
+    (5, 'ИФНС по району', 'Инспекция ФНС по Центральному району', '40101810000000010002'),
+    (6, 'Больница №1', 'ГБУЗ "Областная больница №1"', '40601810000000000011'),
+    (7, 'Школа №5', 'МБОУ "Средняя школа №5"', '40701810000000000025'),
+    (8, 'Дорожное управление', 'ГКУ "Управление дорог области"', '40601810000000000031')
+GO
+-- Платежи и документы дня (кроме выходных) с 01.11.2026 по 10.12.2026; суммы документов считаются из платежей
+DECLARE @d datetime, @bal decimal(18,2), @n int, @k int, @j int, @cnt int, @part int, @row int, @doc int, @sum decimal(18,2),
+    @inc decimal(18,2), @exp decimal(18,2), @obj0 int, @obj1 int, @num int
+SET @obj0 = dbo.obj_id('D0512884')
+SET @obj1 = dbo.obj_id('DOCUMENTS_0531775')
+SET @d = '20261101'
+SET @bal = 152340000.00
+SET @num = 1000
+WHILE @d <= '20261210'
+BEGIN
+    IF datepart(weekday, @d) NOT IN (1, 7)
+    BEGIN
+        SET @n = day(@d) + 31 * month(@d)
+        SET @k = 1
+        WHILE @k <= 5
+        BEGIN
+            SET @part = CASE WHEN @k = 5 THEN 2 ELSE 1 END
+            SET @row = CASE WHEN @k = 5 THEN 1 ELSE @k END
+            SET @cnt = 1 + (@n + @k) % 3
+            SET @j = 1
+            WHILE @j <= @cnt
+            BEGIN
+                SET @num = @num + 1
+                SET @sum = ((@n * 7919 + @k * 104729 + @j * 1299709) % 9000 + 1000) * 1000 + ((@n * 13 + @j * 7) % 100) / 100.0
+                INSERT INTO pay_docs(date, number, sum_calc, part, row, subsidy, exec, baccount, bcorr, corr, corr3)
+                VALUES (@d, convert(varchar, @num), @sum, @part, @row, @j % 2, CASE WHEN @j = 3 AND @n % 2 = 0 THEN 0 ELSE 1 END, 1, 1,
+                    CASE WHEN @row = 3 THEN 1 ELSE 2 + (@n + @j) % 4 END, CASE WHEN @row = 3 THEN 6 + (@n + @j) % 3 ELSE 1 END)
+                SET @j = @j + 1
+            END
+            SET @k = @k + 1
+        END
+        SELECT @inc = isnull(sum(sum_calc), 0) FROM pay_docs WHERE date = @d AND exec = 1 AND part = 1 AND row IN (1, 2, 4)
+        SELECT @exp = isnull(sum(sum_calc), 0) FROM pay_docs WHERE date = @d AND exec = 1 AND part = 1 AND row = 3
+        INSERT INTO rem1(object, date, number, baccount, bcorr) VALUES (@obj0, @d, convert(varchar, @n), 1, 1)
+        SET @doc = @@IDENTITY
+        INSERT INTO d0512884 SELECT @doc, @bal,
+            isnull(sum(CASE WHEN part = 1 AND row = 1 THEN sum_calc END), 0), isnull(sum(CASE WHEN part = 1 AND row = 2 THEN sum_calc END), 0),
+            isnull(sum(CASE WHEN part = 1 AND row = 3 THEN sum_calc END), 0), isnull(sum(CASE WHEN part = 1 AND row = 4 THEN sum_calc END), 0),
+            isnull(sum(CASE WHEN part = 2 THEN sum_calc END), 0), @bal, @inc, @exp, @bal + @inc - @exp, @bal + @inc - @exp
+        FROM pay_docs WHERE date = @d AND exec = 1
+        INSERT INTO rem1(object, date, number, baccount, bcorr) VALUES (@obj1, @d, convert(varchar, @n), 1, 1)
+        SET @doc = @@IDENTITY
+        INSERT INTO d0531775 SELECT @doc, @bal, @bal, @inc,
+            isnull(sum(CASE WHEN part = 1 AND row = 1 THEN sum_calc END), 0), @exp,
+            isnull(sum(CASE WHEN part = 1 AND row = 3 AND subsidy = 1 THEN sum_calc END), 0),
+            isnull(sum(CASE WHEN part = 2 AND subsidy = 1 THEN sum_calc END), 0), isnull(sum(CASE WHEN part = 2 AND subsidy = 0 THEN sum_calc END), 0),
+            @bal + @inc - @exp, @bal + @inc - @exp
+        FROM pay_docs WHERE date = @d AND exec = 1
+        SET @bal = @bal + @inc - @exp
+    END
+    SET @d = dateadd(day, 1, @d)
+END
+GO
+-- Список выписок с дополнительным условием @cWhere_Add (псевдоним R1) или одна выписка (@nMode = 1)
+CREATE PROCEDURE D0512884_SELECT @cWhere_Add varchar(2000) = '', @nMode int = 0, @nLink int = 0 AS
+    IF @nMode = 1
+    BEGIN
+        SELECT R1.link, R1.date, R1.number, R1.baccount, R1.bcorr, D.* FROM rem1 R1 JOIN d0512884 D ON D.link = R1.link WHERE R1.link = @nLink
+        RETURN
+    END
+    DECLARE @sql varchar(4000)
+    SET @sql = 'SELECT R1.link, R1.date, R1.number, R1.baccount, R1.bcorr FROM rem1 R1 WHERE R1.object = ' + convert(varchar, dbo.obj_id('D0512884'))
+    IF isnull(@cWhere_Add, '') <> ''
+        SET @sql = @sql + ' AND ' + @cWhere_Add
+    EXEC (@sql + ' ORDER BY R1.date')
+GO
+-- Список документов вида @cObjCode (с @RID - только документы из sys_link)
+CREATE PROCEDURE LIST @cObjCode varchar(30), @RID uniqueidentifier = NULL AS
+    IF @cObjCode = 'DOCUMENTS_0531775'
+        SELECT R.link, R.date, R.number, R.baccount, R.bcorr FROM rem1 R
+        WHERE R.object = dbo.obj_id(@cObjCode) AND (@RID IS NULL OR R.link IN (SELECT link FROM sys_link WHERE RID = @RID))
+        ORDER BY R.date
+GO
+CREATE PROCEDURE EDIT @Link int, @ObjCode varchar(30) AS
+    IF @ObjCode = 'DOCUMENTS_0531775'
+        SELECT R.link, R.date, R.number, R.baccount, R.bcorr, D.* FROM rem1 R JOIN d0531775 D ON D.link = R.link WHERE R.link = @Link
+GO
+-- Каталоги отчетов (ARM_REPORTS - корень, заданный в armNastr.ArmForReports)
+CREATE TABLE gate(link int primary key, code varchar(30), name varchar(200), object int)
+CREATE TABLE t_gate(parent_id int, child_id int)
+GO
+INSERT INTO gate VALUES (1, 'ARM_REPORTS', 'Отчеты АРМ руководителя', NULL), (2, 'ARM_REP_EXEC', 'Исполнение бюджета', NULL), (3, 'ARM_REP_DOCS', 'Документы', NULL)
+INSERT INTO t_gate VALUES (1, 2), (1, 3)
+GO

@@ -112,3 +112,24 @@ public sealed class Browser
         return b;
     }
 }
+
+/// <summary>База замены SQL Server: проверочные запросы и настройка установки</summary>
+public static class Db
+{
+    const string Conn = "server=127.0.0.1;uid=ivanov;pwd=ivanov1;database=budget;Pooling=false";
+
+    public static System.Data.DataTable Query(string sql)
+    {
+        using var c = new System.Data.SqlClient.SqlConnection(Conn);
+        var t = new System.Data.DataTable();
+        new System.Data.SqlClient.SqlDataAdapter(sql, c).Fill(t);
+        return t;
+    }
+
+    public static void Exec(string sql)
+    {
+        using var c = new System.Data.SqlClient.SqlConnection(Conn);
+        c.Open();
+        new System.Data.SqlClient.SqlCommand(sql, c).ExecuteNonQuery();
+    }
+}

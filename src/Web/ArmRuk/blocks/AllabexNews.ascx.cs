@@ -17,7 +17,7 @@ namespace Allabex.Web.ArmRuk.Blocks
             try
             {
                 string Result = @"<div class='blockheading'>Новости Пример-Софт</div><ul class='block-news'>";
-                string HtmlPage = Client.DownloadString("http://www.vendor.example/lastnew.php?full=3");
+                string HtmlPage = Client.DownloadString(Base.GetAppSetting("newsUrl") != "" ? Base.GetAppSetting("newsUrl") : "http://www.vendor.example/lastnew.php?full=3");
                 Regex re = new Regex(@"<a.*?href=['""](.*?)['""].*?>(.*?)</a>", RegexOptions.IgnoreCase);
 
                 foreach (Match m in re.Matches(HtmlPage))
