@@ -145,3 +145,29 @@ GO
 INSERT INTO gate VALUES (1, 'ARM_REPORTS', 'Отчеты АРМ руководителя', NULL), (2, 'ARM_REP_EXEC', 'Исполнение бюджета', NULL), (3, 'ARM_REP_DOCS', 'Документы', NULL)
 INSERT INTO t_gate VALUES (1, 2), (1, 3)
 GO
+CREATE PROCEDURE sys_link_delete @RID uniqueidentifier AS
+    DELETE FROM sys_link WHERE RID = @RID
+GO
+-- Платежные документы за строкой контрольной панели (часть, строка) на дату
+CREATE PROCEDURE D0512884_SELECT_DOCS @dDate datetime, @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int = 0 AS
+    SELECT P.exec, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUM_CALC, C.sname AS corr_sname, C.caccount AS CACCOUNT,
+        C3.sname AS CORR3_SNAME, C3.caccount AS CACCOUNT3
+    FROM pay_docs P JOIN s_corr C ON C.link = P.corr JOIN s_corr C3 ON C3.link = P.corr3
+    WHERE P.date = @dDate AND P.baccount = @nBaccount AND (@nBCorr = 0 OR P.bcorr = @nBCorr) AND (@nLink = 0 OR P.link = @nLink)
+      AND ((@nPart IN (1, 2) AND P.part = @nPart AND P.row = @nRow)
+        OR (@nPart = 3 AND @nRow = 2 AND P.part = 1 AND P.row IN (1, 2, 4))
+        OR (@nPart = 3 AND @nRow = 3 AND P.part = 1 AND P.row = 3))
+    ORDER BY P.number
+GO
+CREATE PROCEDURE D0531775_SELECT_DOCS @dDate datetime, @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int = 0 AS
+    SELECT P.exec, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUM_CALC, C.sname AS corr1_n_ex, C.caccount AS CACCOUNT,
+        C3.sname AS CORR3_SNAME, C3.caccount AS CACCOUNT3
+    FROM pay_docs P JOIN s_corr C ON C.link = P.corr JOIN s_corr C3 ON C3.link = P.corr3
+    WHERE P.date = @dDate AND P.baccount = @nBaccount AND (@nBCorr = 0 OR P.bcorr = @nBCorr) AND (@nLink = 0 OR P.link = @nLink)
+      AND ((@nPart = 1 AND @nRow = 1 AND P.part = 1 AND P.row IN (1, 2, 4))
+        OR (@nPart = 1 AND @nRow = 2 AND P.part = 1 AND P.row = 1)
+        OR (@nPart = 1 AND @nRow = 3 AND P.part = 1 AND P.row = 3)
+        OR (@nPart = 1 AND @nRow = 4 AND P.part = 1 AND P.row = 3 AND P.subsidy = 1)
+        OR (@nPart = 2 AND P.part = 2 AND P.subsidy = 2 - @nRow))
+    ORDER BY P.number
+GO
