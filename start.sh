@@ -16,7 +16,7 @@ trap stop INT TERM EXIT
 
 dotnet "$RUN/sqlserver/SqlServer.dll" "$ROOT/db/armruk.sql" "$ROOT/stubs/SqlServer/budget.sql" &
 pids+=($!)
-MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$ROOT/web/" /socket=tcp:$FCGI /loglevels=Error >"$RUN/fastcgi.log" 2>&1 &
+(cd "$ROOT/web" && exec env MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$ROOT/web/" /socket=tcp:$FCGI /loglevels=Error) >"$RUN/fastcgi.log" 2>&1 &
 pids+=($!)
 nginx -c "$RUN/nginx.conf" -p "$RUN" &
 pids+=($!)

@@ -5,8 +5,17 @@ CREATE TABLE armNastr(
     AccState int, Reports int, StorageReports int, PathForStorageReports varchar(200), MapShow int)
 INSERT INTO armNastr VALUES (0, '40201810000000000001', 'Примерная область', 1,
     '<div class="weather">Погода: -5 °C, облачно</div>',
-    'ARM_REPORTS', '', 'localhost.budget', 'images\map\region.png', '\images\map\region.png',
+    'ARM_REPORTS', '', 'localhost.budget', '/images/map/region.png', '\images\map\region.png',
     1, 1, 1, 'Report/', 1)
 GO
-CREATE TABLE armReportsFromCP(link int, name varchar(200), type int, path varchar(500))
+-- Дополнительные отчеты: Type 2 - файл отчета на сервере (путь от корня сайта, через /), 3 - ссылка
+CREATE TABLE armReportsFromCP(link int, Note varchar(200), Type int, Value varchar(500))
+INSERT INTO armReportsFromCP VALUES (1, 'План доходов на 2026 год', 2, 'Report/plan2026.xls'),
+    (2, 'Численность населения районов', 2, 'Report/population.xls'),
+    (3, 'Портал бюджетной системы', 3, 'budget.example/portal')
+GO
+-- Цвета районов на карте региона (images/map/region.png): CORR - корреспондент района, SvodCorr - узел свода
+CREATE TABLE armColorCorr(COLOR int, CORR int, SvodCorr int, NOTE varchar(200), BASE varchar(100))
+INSERT INTO armColorCorr VALUES (10127753, 1, 101, 'Областной центр', 'localhost.budget'), (15119440, 11, 111, 'Северный район', 'localhost.budget'),
+    (6592220, 12, 112, 'Западный район', 'localhost.budget'), (7915680, 13, 113, 'Южный район', 'localhost.budget')
 GO

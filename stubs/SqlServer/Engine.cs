@@ -129,9 +129,19 @@ public sealed class Session : IDisposable
         });
     }
 
-    static SqlType TypeFromDecl(string decl, ResultSet rs, int col)
+    /// <summary>Тип T-SQL по объявленному типу столбца SQLite или null</summary>
+    public static SqlType FromDecl(string decl)
     {
         string d = (decl ?? "").ToLowerInvariant();
+        int paren = d.IndexOf('(');
+        var type = FromDeclName(paren < 0 ? d.Trim() : d.Substring(0, paren).Trim());
+        if (type?.Name == "decimal" && paren >= 0 && d.IndexOf(',') > paren)
+            type.Scale = int.Parse(d.Substring(d.IndexOf(',') + 1).TrimEnd(')', ' '));
+        return type;
+    }
+
+    static SqlType FromDeclName(string d)
+    {
         if (d is "datetext") return SqlType.Of("datetime");
         if (d is "guidtext") return SqlType.Of("uniqueidentifier");
         if (d is "int" or "smallint" or "tinyint") return SqlType.Of("int");
@@ -140,6 +150,26 @@ public sealed class Session : IDisposable
         if (d is "decimal" or "numeric" or "money" or "smallmoney") return SqlType.Of("decimal", 38, -1);
         if (d is "float" or "real") return SqlType.Of("float");
         if (d.Contains("char") || d.Contains("text") && d != "text") return SqlType.Of("nvarchar");
+        return null;
+    }
+
+    readonly Dictionary<string, SqlType> columnTypes = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>Тип столбца таблицы (по схеме SQLite) или null</summary>
+    public SqlType ColumnType(string table, string column)
+    {
+        string key = table + "." + column;
+        if (columnTypes.TryGetValue(key, out var t)) return t;
+        var rs = Query("SELECT type FROM pragma_table_info(@p0) WHERE name = @p1 COLLATE NOCASE", new Dictionary<string, object> { ["@p0"] = table, ["@p1"] = column });
+        t = rs.Rows.Count > 0 ? FromDecl((string)rs.Rows[0][0]) : null;
+        if (!table.StartsWith('#')) columnTypes[key] = t;
+        return t;
+    }
+
+    static SqlType TypeFromDecl(string decl, ResultSet rs, int col)
+    {
+        var known = FromDeclName((decl ?? "").ToLowerInvariant());
+        if (known != null) return known;
         // тип по значениям
         bool anyLong = false, anyDouble = false, anyText = false, big = false;
         foreach (var row in rs.Rows)

@@ -11,6 +11,7 @@ public sealed class Translator
     readonly Dictionary<string, Expr> inline;   // параметры встроенной табличной функции
     public readonly Dictionary<string, object> Params;
     public List<SqlType> ItemTypes;
+    List<FromItem> from;
     public List<string> ItemNames;
     public bool HasStar;
 
@@ -171,6 +172,8 @@ public sealed class Translator
     {
         var sb = new StringBuilder("SELECT ");
         if (q.Distinct) sb.Append("DISTINCT ");
+        var outer = from;
+        from = q.From;
         if (top) { ItemTypes = new(); ItemNames = new(); }
         for (int i = 0; i < q.Items.Count; i++)
         {
@@ -194,6 +197,7 @@ public sealed class Translator
         if (q.OrderBy.Count > 0)
             sb.Append(" ORDER BY ").Append(string.Join(", ", q.OrderBy.Select(o => Expr(o.E) + (o.Desc ? " DESC" : ""))));
         if (q.Top != null) sb.Append(" LIMIT ").Append(Expr(q.Top));
+        from = outer;
         return sb.ToString();
     }
 
@@ -208,6 +212,15 @@ public sealed class Translator
                 if (inline != null && inline.TryGetValue(v.Name, out var a)) return TypeOf(a);
                 return v.Name.StartsWith("@@") ? SqlType.Of("int") : scope.Find(v.Name)?.Type;
             case Convert c: return c.Type;
+            case ColRef col when from != null:
+                foreach (var fi in from)
+                    foreach (var src in fi.Joins.Select(j => j.Src).Prepend(fi.First))
+                        if (src.Table != null && (col.Parts.Count == 1 || string.Equals(col.Parts[^2], src.Alias ?? src.Table[^1], StringComparison.OrdinalIgnoreCase)))
+                        {
+                            var t = s.ColumnType(src.Table[^1], col.Parts[^1]);
+                            if (t != null) return t;
+                        }
+                return null;
             case Case cs: return cs.Whens.Count > 0 ? TypeOf(cs.Whens[0].Then) ?? TypeOf(cs.Else) : null;
             case SubQuery sq: return sq.Sub.Items.Count == 1 && sq.Sub.Items[0].E is not ColRef ? TypeOf(sq.Sub.Items[0].E) : null;
             case Binary b when b.Op is "+" or "-" or "*" or "/" or "%":

@@ -139,10 +139,12 @@ CREATE PROCEDURE EDIT @Link int, @ObjCode varchar(30) AS
         SELECT R.link, R.date, R.number, R.baccount, R.bcorr, D.* FROM rem1 R JOIN d0531775 D ON D.link = R.link WHERE R.link = @Link
 GO
 -- Каталоги отчетов (ARM_REPORTS - корень, заданный в armNastr.ArmForReports)
-CREATE TABLE gate(link int primary key, code varchar(30), name varchar(200), object int)
+-- узел: каталог (object и object_var пусты), вариант отчета (object_var) или список документов (object, node_type = NODE_DOC_ARM)
+CREATE TABLE gate(link int primary key, code varchar(30), name varchar(200), object int, object_var int, node_type varchar(30))
 CREATE TABLE t_gate(parent_id int, child_id int)
 GO
-INSERT INTO gate VALUES (1, 'ARM_REPORTS', 'Отчеты АРМ руководителя', NULL), (2, 'ARM_REP_EXEC', 'Исполнение бюджета', NULL), (3, 'ARM_REP_DOCS', 'Документы', NULL)
+INSERT INTO gate VALUES (1, 'ARM_REPORTS', 'Отчеты АРМ руководителя', NULL, NULL, NULL), (2, 'ARM_REP_EXEC', 'Исполнение бюджета', NULL, NULL, NULL),
+    (3, 'ARM_REP_DOCS', 'Документы', NULL, NULL, NULL)
 INSERT INTO t_gate VALUES (1, 2), (1, 3)
 GO
 CREATE PROCEDURE sys_link_delete @RID uniqueidentifier AS
@@ -170,4 +172,52 @@ CREATE PROCEDURE D0531775_SELECT_DOCS @dDate datetime, @nBaccount int, @nBCorr i
         OR (@nPart = 1 AND @nRow = 4 AND P.part = 1 AND P.row = 3 AND P.subsidy = 1)
         OR (@nPart = 2 AND P.part = 2 AND P.subsidy = 2 - @nRow))
     ORDER BY P.number
+GO
+-- Отчеты: варианты (SQUERY_USER_VARIANT) и их отчеты (link_self), значения свойств вариантов
+INSERT INTO s_objects(code, name, object_type) VALUES ('SQUERY_USER_VARIANT', 'Вариант отчета', 3), ('SQUERY_REPORT', 'Шаблон отчета', 3),
+    ('QUERY_REPORT', 'Шаблон запроса', 3), ('SQUERY_TEXT', 'Текст запроса', 3),
+    ('REP_DAY_EXEC', 'Исполнение бюджета за день', 4), ('REP_CHART_INC', 'Диаграмма поступлений за неделю', 4)
+CREATE TABLE object_var(link int primary key, name varchar(200), object int, link_self int)
+CREATE TABLE object_var_values(link_up int, property int, value varchar(4000))
+CREATE TABLE print_nastr(obj varchar(30), nastr varchar(50), value varchar(200), note varchar(200))
+CREATE TABLE shabl(name varchar(100), row int, col int, value varchar(500))
+GO
+INSERT INTO object_var VALUES (101, 'Исполнение бюджета за день', dbo.obj_id('SQUERY_USER_VARIANT'), 201),
+    (102, 'Диаграмма поступлений за неделю', dbo.obj_id('SQUERY_USER_VARIANT'), 202),
+    (201, 'Исполнение бюджета за день', dbo.obj_id('REP_DAY_EXEC'), 201), (202, 'Диаграмма поступлений', dbo.obj_id('REP_CHART_INC'), 202)
+INSERT INTO gate VALUES (4, 'ARM_REP_DAY', 'Исполнение бюджета за день', NULL, 101, NULL), (5, 'ARM_REP_CHART', 'Диаграмма поступлений за неделю', NULL, 102, NULL)
+INSERT INTO t_gate VALUES (2, 4), (2, 5)
+-- шаблон печати отчета: формула имени (настройка @FORM варианта), файл шаблона - в каталоге отчетов
+INSERT INTO object_var_values VALUES (201, dbo.obj_id('SQUERY_REPORT'), '"rep_" + @FORM')
+INSERT INTO print_nastr VALUES ('101', '@FORM', '"day"', 'Вид отчета'), ('101', 'TITLE', 'Исполнение бюджета', 'Заголовок')
+INSERT INTO object_var_values VALUES (101, dbo.obj_id('SQUERY_TEXT'),
+    'SELECT CASE WHEN part = 2 THEN ''Операции со средствами (ОФР)'' WHEN row = 1 THEN ''Доходы (субсидии и субвенции)'' WHEN row = 2 THEN ''Иные поступления''
+        WHEN row = 3 THEN ''Выплаты'' ELSE ''Неклассифицированные поступления'' END AS NAME, count(*) AS CNT, sum(sum_calc) AS SUMMA
+     FROM pay_docs WHERE date = @dDate AND exec = 1 GROUP BY part, row ORDER BY part, row')
+INSERT INTO object_var_values VALUES (102, dbo.obj_id('SQUERY_TEXT'),
+    'SELECT ''ColumnChart'' AS TYPE_D, ''Поступления за неделю по '' + convert(varchar, @dDate, 104) AS TITLE_D, ''3'' AS TYPE_IZM, 60 AS SIZE_D,
+        convert(varchar, date, 104) AS DAY, sum(CASE WHEN row = 1 THEN sum_calc ELSE 0 END) AS [Субсидии и субвенции],
+        sum(CASE WHEN row = 2 THEN sum_calc ELSE 0 END) AS [Иные поступления], sum(CASE WHEN row = 4 THEN sum_calc ELSE 0 END) AS [Неклассифицированные],
+        sum(CASE WHEN row = 5 THEN sum_calc ELSE 0 END) AS [Возвраты]
+     FROM pay_docs WHERE date BETWEEN dateadd(day, -6, @dDate) AND @dDate AND exec = 1 AND part = 1 AND row <> 3 GROUP BY date ORDER BY date')
+GO
+CREATE PROCEDURE g_adm_change_property @obj varchar(30), @prop varchar(30), @value varchar(2000), @uid int AS
+    DELETE FROM obj_props WHERE obj_code = @obj AND prop_code = @prop AND uid = @uid
+    INSERT INTO obj_props VALUES (@obj, @prop, @uid, @value)
+GO
+-- Строки отчета по варианту @nVar; @cParams - присваивания параметров запроса ("@dDate='20261204'")
+CREATE PROCEDURE m_exec_squery_var @nVar int, @cGroup varchar(100) = '', @cFilter varchar(100) = '', @cParams varchar(1000) = '' AS
+    DECLARE @sql varchar(4000)
+    SELECT @sql = value FROM object_var_values WHERE link_up = @nVar AND property = dbo.obj_id('SQUERY_TEXT')
+    IF @sql IS NULL
+        RAISERROR('Вариант отчета не найден', 16, 1)
+    EXEC ('DECLARE @dDate datetime SET ' + @cParams + ' ' + @sql)
+GO
+CREATE PROCEDURE m_get_print_nastr @nVar int = NULL, @cObj varchar(30) = NULL AS
+    SELECT nastr, value, note FROM print_nastr WHERE obj = isnull(@cObj, convert(varchar, @nVar))
+GO
+-- Шаблон печати как набор ячеек; если в базе его нет - набора нет (шаблон берется из файла)
+CREATE PROCEDURE m_get_shabl_prop @cName varchar(100) AS
+    IF EXISTS (SELECT * FROM shabl WHERE name = @cName)
+        SELECT row AS ROW, col AS COL, value AS VALUE FROM shabl WHERE name = @cName ORDER BY row, col
 GO
