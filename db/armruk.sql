@@ -19,3 +19,8 @@ CREATE TABLE armColorCorr(COLOR int, CORR int, SvodCorr int, NOTE varchar(200), 
 INSERT INTO armColorCorr VALUES (10127753, 1, 101, 'Областной центр', 'localhost.budget'), (15119440, 11, 111, 'Северный район', 'localhost.budget'),
     (6592220, 12, 112, 'Западный район', 'localhost.budget'), (7915680, 13, 113, 'Южный район', 'localhost.budget')
 GO
+-- Столбцы списков документов АРМ: Field - obj_code поля из GET_OBJECT_FIELDS
+CREATE TABLE armDocFields(docCode varchar(30), Field varchar(30))
+INSERT INTO armDocFields VALUES ('PLAT_PORUCH', 'NUMBER'), ('PLAT_PORUCH', 'DATE'), ('PLAT_PORUCH', 'SUMMA'), ('PLAT_PORUCH', 'RECIPIENT'),
+    ('INC_NOTICE', 'NUMBER'), ('INC_NOTICE', 'DATE'), ('INC_NOTICE', 'SUMMA'), ('INC_NOTICE', 'PAYER')
+GO

@@ -105,7 +105,7 @@ namespace Allabex.Core.Repmaker
 
             if (!Directory.Exists(physicalDir))
                 Directory.CreateDirectory(physicalDir);
-            string file = physicalDir + "\\" + reportName + ".htm";
+            string file = physicalDir.TrimEnd('\\') + "\\" + reportName + ".htm";
             File.WriteAllText(file, html.ToString(), Encoding.UTF8);
             protocol.AppendFormat("Отчет записан: {0}\r\n", file);
             result.Add(file);

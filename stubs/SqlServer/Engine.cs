@@ -365,7 +365,7 @@ public sealed class Session : IDisposable
     }
 
     static string SqliteType(SqlType t) =>
-        t.IsDate ? "DATETEXT" : t.Name == "uniqueidentifier" ? "GUIDTEXT" : t.IsString ? t + " COLLATE NOCASE" : t.ToString();
+        t.IsDate ? "DATETEXT" : t.Name == "uniqueidentifier" ? "GUIDTEXT COLLATE NOCASE" : t.IsString ? t + " COLLATE NOCASE" : t.ToString();
 
     void ExecCreateTable(CreateTable ct, Scope scope)
     {

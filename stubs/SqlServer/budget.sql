@@ -221,3 +221,82 @@ CREATE PROCEDURE m_get_shabl_prop @cName varchar(100) AS
     IF EXISTS (SELECT * FROM shabl WHERE name = @cName)
         SELECT row AS ROW, col AS COL, value AS VALUE FROM shabl WHERE name = @cName ORDER BY row, col
 GO
+-- Документы: платежные поручения (выплаты) и уведомления о поступлениях (доходы) из платежей
+INSERT INTO s_objects(code, name, object_type) VALUES ('PLAT_PORUCH', 'Платежные поручения', 2), ('INC_NOTICE', 'Уведомления о поступлениях', 2)
+INSERT INTO gate VALUES (6, 'ARM_DOC_PLAT', 'Платежные поручения', dbo.obj_id('PLAT_PORUCH'), NULL, 'NODE_DOC_ARM'),
+    (7, 'ARM_DOC_INC', 'Уведомления о поступлениях', dbo.obj_id('INC_NOTICE'), NULL, 'NODE_DOC_ARM')
+INSERT INTO t_gate VALUES (3, 6), (3, 7)
+CREATE TABLE obj_fields(obj varchar(30), obj_code varchar(30), title varchar(100), visible int, orders int, field_data varchar(30))
+INSERT INTO obj_fields VALUES ('PLAT_PORUCH', 'DATE', 'Дата', 1, 2, 'DATE'), ('PLAT_PORUCH', 'NUMBER', 'Номер', 1, 1, 'NUMBER'),
+    ('PLAT_PORUCH', 'SUMMA', 'Сумма', 1, 3, 'SUMMA'), ('PLAT_PORUCH', 'RECIPIENT', 'Получатель', 1, 4, 'RECIPIENT'), ('PLAT_PORUCH', 'EXEC', 'Исполнен', 1, 5, 'exec'),
+    ('INC_NOTICE', 'NUMBER', 'Номер', 1, 1, 'NUMBER'), ('INC_NOTICE', 'DATE', 'Дата', 1, 2, 'DATE'), ('INC_NOTICE', 'SUMMA', 'Сумма', 1, 3, 'SUMMA'),
+    ('INC_NOTICE', 'PAYER', 'Плательщик', 1, 4, 'PAYER')
+-- печать: PLAT_PORUCH - новым способом (SQL_PRINT), INC_NOTICE - старым (PRINT_SELECT_RECORDS_SQL со временной таблицей)
+INSERT INTO obj_props VALUES ('PLAT_PORUCH', 'SQL_PRINT', 0, 'exec PRINT_PLAT @RID = @RID'), ('PLAT_PORUCH', 'NASTR_XL_SHABLON', 0, 'plat_poruch'),
+    ('INC_NOTICE', 'PRINT_SELECT_RECORDS_SQL', 0, 'SELECT P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.name AS PAYER, C.caccount AS PAYER_ACC
+        FROM [m.TempTable] T JOIN pay_docs P ON P.link = T.link JOIN s_corr C ON C.link = P.corr ORDER BY T.REC_ORDER'),
+    ('INC_NOTICE', 'NASTR_XL_SHABLON', 0, 'inc_notice.xlt')
+INSERT INTO shabl VALUES ('plat_poruch.xlt', 1, 1, 'ПЛАТЕЖНОЕ ПОРУЧЕНИЕ № [NUMBER]'), ('plat_poruch.xlt', 1, 2, 'от [DATE]'),
+    ('plat_poruch.xlt', 2, 1, 'Плательщик'), ('plat_poruch.xlt', 2, 2, '[PAYER], счет [PAYER_ACC]'),
+    ('plat_poruch.xlt', 3, 1, 'Получатель'), ('plat_poruch.xlt', 3, 2, '[RECIPIENT], счет [RECIPIENT_ACC]'),
+    ('plat_poruch.xlt', 4, 1, 'Сумма'), ('plat_poruch.xlt', 4, 2, '[SUMMA] руб.'),
+    ('inc_notice.xlt', 1, 1, 'УВЕДОМЛЕНИЕ О ПОСТУПЛЕНИИ № [NUMBER]'), ('inc_notice.xlt', 1, 2, 'от [DATE]'),
+    ('inc_notice.xlt', 2, 1, 'Плательщик'), ('inc_notice.xlt', 2, 2, '[PAYER], счет [PAYER_ACC]'), ('inc_notice.xlt', 3, 1, 'Сумма'), ('inc_notice.xlt', 3, 2, '[SUMMA] руб.')
+-- Подписи документов
+CREATE TABLE doc_signs(link int identity(1,1) primary key, doc_code varchar(30), doc_link int, sign_date datetime, uid int, subject varchar(200),
+    reason varchar(500), signature text, check_sig varchar(4), check_cert varchar(4))
+GO
+INSERT INTO doc_signs(doc_code, doc_link, sign_date, uid, subject, reason, signature, check_sig, check_cert)
+    SELECT 'PLAT_PORUCH', link, dateadd(hour, 10, date), 6, 'petrova', 'Согласовано главным бухгалтером', 'ARMSIGN-' + number, 'OK', 'OK'
+    FROM pay_docs WHERE part = 1 AND row = 3 AND date >= '20261201'
+INSERT INTO doc_signs(doc_code, doc_link, sign_date, uid, subject, reason, signature, check_sig, check_cert)
+    SELECT 'PLAT_PORUCH', link, dateadd(hour, 11, date), 5, 'ivanov', 'Подпись с истекшим сертификатом', 'ARMSIGN-' + number, 'OK', 'FAIL'
+    FROM pay_docs WHERE part = 1 AND row = 3 AND date = '20261202'
+GO
+CREATE PROCEDURE GET_OBJECT_FIELDS @cObj varchar(30) AS
+    SELECT obj_code, title, visible, orders, field_data FROM obj_fields WHERE obj = @cObj ORDER BY orders
+GO
+ALTER PROCEDURE LIST @cObjCode varchar(30), @RID uniqueidentifier = NULL AS
+    IF @cObjCode = 'DOCUMENTS_0531775'
+        SELECT R.link, R.date, R.number, R.baccount, R.bcorr FROM rem1 R
+        WHERE R.object = dbo.obj_id(@cObjCode) AND (@RID IS NULL OR R.link IN (SELECT link FROM sys_link WHERE RID = @RID))
+        ORDER BY R.date
+    ELSE IF @cObjCode = 'PLAT_PORUCH'
+        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS RECIPIENT, P.exec FROM pay_docs P JOIN s_corr C ON C.link = P.corr3
+        WHERE P.part = 1 AND P.row = 3 ORDER BY P.date DESC, P.number
+    ELSE IF @cObjCode = 'INC_NOTICE'
+        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS PAYER FROM pay_docs P JOIN s_corr C ON C.link = P.corr
+        WHERE P.part = 1 AND P.row <> 3 ORDER BY P.date DESC, P.number
+    ELSE
+        RAISERROR('Неизвестный вид документов', 16, 1)
+GO
+CREATE PROCEDURE PRINT_PLAT @RID uniqueidentifier AS
+    SELECT P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.name AS PAYER, C.caccount AS PAYER_ACC, C3.name AS RECIPIENT, C3.caccount AS RECIPIENT_ACC
+    FROM sys_link L JOIN pay_docs P ON P.link = L.link JOIN s_corr C ON C.link = P.corr JOIN s_corr C3 ON C3.link = P.corr3
+    WHERE L.RID = @RID
+    DELETE FROM sys_link WHERE RID = @RID
+GO
+CREATE PROCEDURE doc_select @cObjCode varchar(30), @nLink int AS
+    SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA FROM pay_docs P WHERE P.link = @nLink
+GO
+-- Текст для подписи документов из sys_link
+CREATE PROCEDURE SIGNGETTEXT @ObjCode varchar(30), @RID uniqueidentifier, @Mode varchar(10) = 'SIGN' AS
+    SELECT P.link, (SELECT name FROM s_objects WHERE code = @ObjCode) + ' №' + P.number + ' от ' + convert(varchar, P.date, 104) + ', сумма ' +
+        convert(varchar, P.sum_calc) + ' руб., ' + C.sname + ' -> ' + C3.sname AS text
+    FROM sys_link L JOIN pay_docs P ON P.link = L.link JOIN s_corr C ON C.link = P.corr JOIN s_corr C3 ON C3.link = P.corr3
+    WHERE L.RID = @RID
+    DELETE FROM sys_link WHERE RID = @RID
+GO
+-- Сохранить подписи из временной таблицы @cTableLinks (link, signature)
+CREATE PROCEDURE web_sign_DocsSign @cDocCode varchar(30), @cTableLinks varchar(100), @xmlLinks text = NULL AS
+    EXEC ('INSERT INTO doc_signs(doc_code, doc_link, sign_date, uid, subject, reason, signature, check_sig, check_cert) SELECT ''' + @cDocCode +
+        ''', link, getdate(), user_id(), suser_sname(), ''Подписано в АРМ руководителя'', signature, ''OK'', ''OK'' FROM ' + @cTableLinks)
+GO
+-- Сведения о подписях документов из @cTable в таблицу @cInto вызывающего
+CREATE PROCEDURE Signature_Info @cObjCode varchar(30), @cTable varchar(100), @cInto varchar(100) AS
+    EXEC ('INSERT INTO ' + @cInto + ' (id, doc_link, level, date, users, CheckSignature, CheckSignatureStatus, FindCertificate, FindCertificateStatus, [Check], REASON, Subject, SubjectName)
+        SELECT S.link, S.doc_link, 1, S.sign_date, S.uid, S.check_sig, '''', S.check_cert,
+            CASE WHEN S.check_cert = ''OK'' THEN '''' ELSE ''Сертификат недействителен'' END,
+            CASE WHEN S.check_sig = ''OK'' AND S.check_cert = ''OK'' THEN ''OK'' ELSE ''FAIL'' END, S.reason, S.subject, S.subject
+        FROM doc_signs S WHERE S.doc_code = ''' + @cObjCode + ''' AND S.doc_link IN (SELECT link FROM ' + @cTable + ') ORDER BY S.sign_date')
+GO

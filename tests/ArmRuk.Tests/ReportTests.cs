@@ -22,7 +22,7 @@ public class ReportTests
     {
         var b = Browser.SignedIn();
         string url = "pda.CustomReport.aspx?date=02.12.2026&link=101&base=localhost.budget";
-        var r = b.Send(HttpMethod.Get, url);
+        var r = b.Send(HttpMethod.Get, url + "&refresh=1");
         Assert.Equal("http://127.0.0.1:8080/TEMP/CustomReport/cr101_fs.html?link=101&date=20261202&base=localhost.budget", r.Headers.Location.ToString());
         var frameset = b.Follow(r);
         Assert.Contains("<frame src='http://127.0.0.1:8080/TEMP/CustomReport/cr101_1.html'", frameset);
