@@ -300,3 +300,73 @@ CREATE PROCEDURE Signature_Info @cObjCode varchar(30), @cTable varchar(100), @cI
             CASE WHEN S.check_sig = ''OK'' AND S.check_cert = ''OK'' THEN ''OK'' ELSE ''FAIL'' END, S.reason, S.subject, S.subject
         FROM doc_signs S WHERE S.doc_code = ''' + @cObjCode + ''' AND S.doc_link IN (SELECT link FROM ' + @cTable + ') ORDER BY S.sign_date')
 GO
+-- Состояние счетов: виды ведомостей, лицевые счета учреждений и администраторов доходов
+CREATE TABLE acc_kinds(link int primary key, name varchar(200))
+CREATE TABLE acc_dict(link int identity(1,1) primary key, kind int, caccount varchar(20), corr int, baccount int, state int, inn varchar(12))
+CREATE TABLE Sys_Control_Corr_Acc(RID uniqueidentifier, account int, baccount int, corr int)
+GO
+INSERT INTO acc_kinds VALUES (301, 'Лицевые счета получателей бюджетных средств'), (302, 'Лицевые счета администраторов доходов')
+DECLARE @i int
+SET @i = 20
+WHILE @i < 44
+BEGIN
+    INSERT INTO s_corr VALUES (@i, 'Учреждение №' + convert(varchar, @i), 'Государственное учреждение №' + convert(varchar, @i), '4060181000000000' + convert(varchar, 1000 + @i))
+    SET @i = @i + 1
+END
+INSERT INTO acc_dict(kind, caccount, corr, baccount, state, inn)
+    SELECT 301, CASE WHEN link < 32 THEN '03201' ELSE '03202' END + right('000000' + convert(varchar, link * 37), 6), link, 1, 1, '77' + convert(varchar, 10000000 + link)
+    FROM s_corr WHERE link IN (6, 7, 8) OR link >= 20
+INSERT INTO acc_dict(kind, caccount, corr, baccount, state, inn)
+    SELECT 302, '04101' + right('000000' + convert(varchar, link * 41), 6), link, 1, 1, '77' + convert(varchar, 20000000 + link) FROM s_corr WHERE link BETWEEN 2 AND 5
+GO
+ALTER PROCEDURE LIST @cObjCode varchar(30), @RID uniqueidentifier = NULL AS
+    IF @cObjCode = 'DOCUMENTS_0531775'
+        SELECT R.link, R.date, R.number, R.baccount, R.bcorr FROM rem1 R
+        WHERE R.object = dbo.obj_id(@cObjCode) AND (@RID IS NULL OR R.link IN (SELECT link FROM sys_link WHERE RID = @RID))
+        ORDER BY R.date
+    ELSE IF @cObjCode = 'PLAT_PORUCH'
+        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS RECIPIENT, P.exec FROM pay_docs P JOIN s_corr C ON C.link = P.corr3
+        WHERE P.part = 1 AND P.row = 3 ORDER BY P.date DESC, P.number
+    ELSE IF @cObjCode = 'INC_NOTICE'
+        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS PAYER FROM pay_docs P JOIN s_corr C ON C.link = P.corr
+        WHERE P.part = 1 AND P.row <> 3 ORDER BY P.date DESC, P.number
+    ELSE IF @cObjCode = 'DOCUMENTS_ACCSTATE'
+        SELECT link, name FROM acc_kinds ORDER BY link
+    ELSE
+        RAISERROR('Неизвестный вид документов', 16, 1)
+GO
+-- Справочник счетов ведомости @varn
+CREATE PROCEDURE dict_state_list @varn int AS
+    SELECT A.caccount AS CACCOUNT, C.sname AS CORR_SNAME, A.inn AS CCORR, A.link AS ACCOUNT, A.baccount AS BACCOUNT, A.corr AS CORR
+    FROM acc_dict A JOIN s_corr C ON C.link = A.corr WHERE A.kind = @varn ORDER BY A.caccount
+GO
+-- Выбранный счет @nLink с условием @cWhere (a - счет, c - корреспондент, t - строка справочника)
+CREATE PROCEDURE Select_Dict_Account @nMode int = 0, @nLink int, @cCode varchar(30) = NULL, @cSearch varchar(100) = '', @cFields varchar(1000) = '',
+    @cFrom varchar(2000) = '', @cWhere varchar(1000) = '', @cInto varchar(100) = '', @GroupAccount int = 0, @SumKindCode varchar(30) = NULL AS
+    EXEC ('SELECT a.caccount AS CACCOUNT, a.baccount AS BACCOUNT, a.link AS ACCOUNT, c.link AS CORR, c.sname AS CORR_SNAME
+        FROM acc_dict a JOIN s_corr c ON c.link = a.corr JOIN acc_dict t ON t.link = a.link WHERE a.link = ' + convert(varchar, @nLink) +
+        CASE WHEN isnull(@cWhere, '') <> '' THEN ' AND ' + @cWhere ELSE '' END)
+GO
+-- Ведомость: с @RID - остатки и обороты счетов из Sys_Control_Corr_Acc по дням до @cEndDate; без @RID - поля ведомости @nLink
+CREATE PROCEDURE AccStateShow @RID uniqueidentifier = NULL, @nLink int, @cEndDate datetime = NULL AS
+    IF @RID IS NULL
+    BEGIN
+        SELECT 'checked' AS field_data, '' AS title, '' AS input_mask
+        UNION ALL SELECT 'DATE', 'Дата', ''
+        UNION ALL SELECT 'IN_SALDO', 'Входящий остаток', '#,0.00'
+        UNION ALL SELECT 'DEBIT', 'Списано', '#,0.00'
+        UNION ALL SELECT 'CREDIT', 'Поступило', '#,0.00'
+        UNION ALL SELECT 'OUT_SALDO', 'Исходящий остаток', '#,0.00'
+        SELECT link, name FROM acc_kinds WHERE link = @nLink
+        RETURN
+    END
+    SELECT 0 AS checked, convert(varchar, D.date, 104) AS DATE,
+        (SELECT isnull(sum(CASE WHEN P.corr3 = S.corr THEN P.sum_calc ELSE -P.sum_calc END), 0) FROM pay_docs P
+            WHERE P.exec = 1 AND (P.corr = S.corr OR P.corr3 = S.corr) AND P.date < D.date) AS IN_SALDO,
+        sum(CASE WHEN D.corr = S.corr THEN D.sum_calc ELSE 0 END) AS DEBIT,
+        sum(CASE WHEN D.corr3 = S.corr THEN D.sum_calc ELSE 0 END) AS CREDIT,
+        (SELECT isnull(sum(CASE WHEN P.corr3 = S.corr THEN P.sum_calc ELSE -P.sum_calc END), 0) FROM pay_docs P
+            WHERE P.exec = 1 AND (P.corr = S.corr OR P.corr3 = S.corr) AND P.date <= D.date) AS OUT_SALDO
+    FROM Sys_Control_Corr_Acc S JOIN pay_docs D ON (D.corr = S.corr OR D.corr3 = S.corr) AND D.exec = 1 AND D.date <= @cEndDate
+    WHERE S.RID = @RID GROUP BY D.date, S.corr ORDER BY D.date
+GO
