@@ -370,3 +370,7 @@ CREATE PROCEDURE AccStateShow @RID uniqueidentifier = NULL, @nLink int, @cEndDat
     FROM Sys_Control_Corr_Acc S JOIN pay_docs D ON (D.corr = S.corr OR D.corr3 = S.corr) AND D.exec = 1 AND D.date <= @cEndDate
     WHERE S.RID = @RID GROUP BY D.date, S.corr ORDER BY D.date
 GO
+-- Корреспондент (бюджет) пользователя
+CREATE FUNCTION corr_user_data() RETURNS TABLE AS RETURN
+    (SELECT C.link AS CORR, C.sname AS CORR_SNAME FROM s_corr C WHERE C.link = 1)
+GO

@@ -67,10 +67,11 @@ public sealed class Browser
         http = new HttpClient(new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = false }) { BaseAddress = new Uri(Site.Url) };
     }
 
-    public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null)
+    public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null, string ajaxMethod = null)
     {
         var req = new HttpRequestMessage(method, url) { Content = content };
         req.Headers.TryAddWithoutValidation("User-Agent", UserAgent);
+        if (ajaxMethod != null) req.Headers.Add("X-AjaxPro-Method", ajaxMethod);
         return http.SendAsync(req).Result;
     }
 
