@@ -24,3 +24,7 @@ CREATE TABLE armDocFields(docCode varchar(30), Field varchar(30))
 INSERT INTO armDocFields VALUES ('PLAT_PORUCH', 'NUMBER'), ('PLAT_PORUCH', 'DATE'), ('PLAT_PORUCH', 'SUMMA'), ('PLAT_PORUCH', 'RECIPIENT'),
     ('INC_NOTICE', 'NUMBER'), ('INC_NOTICE', 'DATE'), ('INC_NOTICE', 'SUMMA'), ('INC_NOTICE', 'PAYER')
 GO
+-- Уровни карты для просмотра на iPhone: куски Name.pieces/x<i>y<j>.jpg по 250 точек
+CREATE TABLE armMapLevels(Name varchar(200), Width int, Height int, MainMap int)
+INSERT INTO armMapLevels VALUES ('images/map/level1', 200, 150, 1), ('images/map/level2', 400, 300, 0)
+GO

@@ -40,6 +40,7 @@ namespace Infragistics.WebUI.UltraWebGrid
     {
         private readonly TableItemStyle cellStyle = new TableItemStyle();
         public string Key;
+        internal string Caption;
         public bool Hidden;
         public Unit Width;
         public TableItemStyle CellStyle { get { return cellStyle; } }
@@ -94,6 +95,7 @@ namespace Infragistics.WebUI.UltraWebGrid
             {
                 UltraGridColumn col = new UltraGridColumn();
                 col.Key = c.ColumnName;
+                col.Caption = c.Caption;
                 columns.Add(col);
             }
             foreach (DataRow r in table.Rows)
@@ -116,14 +118,14 @@ namespace Infragistics.WebUI.UltraWebGrid
             writer.Write("<tr>");
             foreach (UltraGridColumn c in columns)
                 if (!c.Hidden)
-                    writer.Write("<th>{0}</th>", HttpUtility.HtmlEncode(c.Key));
+                    writer.Write("<th>{0}</th>", HttpUtility.HtmlEncode(c.Caption));
             writer.Write("</tr>");
             foreach (UltraGridRow r in rows)
             {
                 writer.Write("<tr>");
                 for (int i = 0; i < columns.Count; i++)
                     if (!columns[i].Hidden)
-                        writer.Write("<td align='{0}'>{1}</td>", columns[i].CellStyle.HorizontalAlign.ToString().ToLower(),
+                        writer.Write("<td{0}>{1}</td>", columns[i].CellStyle.HorizontalAlign == HorizontalAlign.NotSet ? "" : " align='" + columns[i].CellStyle.HorizontalAlign.ToString().ToLower() + "'",
                             HttpUtility.HtmlEncode(Convert.ToString(r.Cells[i].Value)));
                 writer.Write("</tr>");
             }

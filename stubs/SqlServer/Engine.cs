@@ -147,7 +147,7 @@ public sealed class Session : IDisposable
         if (d is "int" or "smallint" or "tinyint") return SqlType.Of("int");
         if (d is "bigint") return SqlType.Of("bigint");
         if (d is "bit") return SqlType.Of("bit");
-        if (d is "decimal" or "numeric" or "money" or "smallmoney") return SqlType.Of("decimal", 38, -1);
+        if (d is "decimal" or "numeric" or "money" or "smallmoney" or "decreal") return SqlType.Of("decimal", 38, -1);
         if (d is "float" or "real") return SqlType.Of("float");
         if (d.Contains("char") || d.Contains("text") && d != "text") return SqlType.Of("nvarchar");
         return null;
@@ -364,8 +364,10 @@ public sealed class Session : IDisposable
         }
     }
 
+    // даты - текстом, десятичные - с вещественной привязкой (иначе целое значение делится нацело), строки без учета регистра
     static string SqliteType(SqlType t) =>
-        t.IsDate ? "DATETEXT" : t.Name == "uniqueidentifier" ? "GUIDTEXT COLLATE NOCASE" : t.IsString ? t + " COLLATE NOCASE" : t.ToString();
+        t.IsDate ? "DATETEXT" : t.Name == "uniqueidentifier" ? "GUIDTEXT COLLATE NOCASE" : t.IsString ? t + " COLLATE NOCASE" :
+        t.Name is "decimal" or "numeric" or "money" or "smallmoney" ? "DECREAL(18," + (t.Scale >= 0 ? t.Scale : 4) + ")" : t.ToString();
 
     void ExecCreateTable(CreateTable ct, Scope scope)
     {

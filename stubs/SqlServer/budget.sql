@@ -374,3 +374,92 @@ GO
 CREATE FUNCTION corr_user_data() RETURNS TABLE AS RETURN
     (SELECT C.link AS CORR, C.sname AS CORR_SNAME FROM s_corr C WHERE C.link = 1)
 GO
+-- Карта региона: свойства объекта карты, меню районов, исполнение бюджетов районов
+INSERT INTO s_objects(code, name, object_type) VALUES ('MAP_1', 'Карта региона', 5), ('DICTIONARY_COLOR_IMNS', 'Цвет района на карте', 5),
+    ('REFERENCE_BASE', 'База данных района', 5)
+INSERT INTO obj_props VALUES ('MAP_1', 'DICTIONARY', 0, 'DICTIONARY_COLOR_IMNS'), ('MAP_1', 'FIELD_DATA', 0, 'COLOR'),
+    ('MAP_1', 'SELECT_RECORDS_METHOD_SQL', 0, 'VJ_REPORT_DRAMEVIA'), ('MAP_1', 'CLOSE_CODE', 0, 'MAP_CLOSE')
+-- корреспонденты районов и свода (узлы 101, 111-113 - районы в своде)
+INSERT INTO s_corr VALUES (11, 'Северный район', 'Бюджет Северного района', '40204810000000000011'), (12, 'Западный район', 'Бюджет Западного района', '40204810000000000012'),
+    (13, 'Южный район', 'Бюджет Южного района', '40204810000000000013'), (101, 'Консолидированный бюджет', 'Консолидированный бюджет области', ''),
+    (111, 'Свод: Северный район', '', ''), (112, 'Свод: Западный район', '', ''), (113, 'Свод: Южный район', '', '')
+CREATE TABLE s_corr_app(link_up int, object int, value varchar(100), orders int)
+INSERT INTO s_corr_app VALUES (101, dbo.obj_id('DICTIONARY_COLOR_IMNS'), '10127753', 1), (111, dbo.obj_id('DICTIONARY_COLOR_IMNS'), '15119440', 1),
+    (112, dbo.obj_id('DICTIONARY_COLOR_IMNS'), '6592220', 1), (113, dbo.obj_id('DICTIONARY_COLOR_IMNS'), '7915680', 1),
+    (111, dbo.obj_id('REFERENCE_BASE'), 'budget', 1)
+-- годовой план и операции бюджетов районов (kind 0 - доходы, 1 - расходы); консолидированный бюджет - corr 1
+CREATE TABLE region_plan(corr int, kind int, plan decimal(18,2))
+CREATE TABLE region_exec(corr int, kind int, date datetime, summa decimal(18,2))
+CREATE TABLE map_menu(link int, note varchar(200), type int, value varchar(300), path varchar(300), topItem int)
+GO
+INSERT INTO region_plan VALUES (1, 0, 9800000000), (1, 1, 10400000000), (11, 0, 820000000), (11, 1, 860000000),
+    (12, 0, 640000000), (12, 1, 700000000), (13, 0, 910000000), (13, 1, 930000000)
+DECLARE @d datetime, @n int
+SET @d = '20260112'
+WHILE @d <= '20261210'
+BEGIN
+    SET @n = datepart(dayofyear, @d)
+    IF datepart(weekday, @d) = 4
+    BEGIN
+        INSERT INTO region_exec SELECT corr, kind, @d, plan / 52 * (60 + (@n * 7 + corr * 13 + kind * 29) % 45) / 100 FROM region_plan WHERE corr <> 1
+        INSERT INTO region_exec SELECT 1, kind, @d, sum(summa) * 5 FROM region_exec WHERE date = @d GROUP BY kind
+    END
+    SET @d = dateadd(day, 1, @d)
+END
+-- меню района: 0 - раздел, 1 - отчет района (файл по настройке NASTR_ADE_POSTPROCESS), 2 - файл справочника, 3 - ссылка
+INSERT INTO map_menu VALUES (1, 'Отчеты района', 0, NULL, '', NULL), (2, 'Исполнение бюджета района', 1, NULL, 'isp_raion.xls', NULL),
+    (3, 'План доходов на 2026 год', 2, NULL, 'Report/plan2026.xls', NULL), (4, 'Портал района', 3, 'http://budget.example/raion', '', NULL),
+    (5, 'Численность населения', 2, NULL, 'Report/population.xls', 1), (6, 'Сайт администрации', 3, NULL, 'http://budget.example/adm', 1)
+GO
+CREATE PROCEDURE armmenuget @uid int, @color int AS
+    SELECT link AS Link, note AS Note, type, value, path FROM map_menu WHERE topItem IS NULL ORDER BY link
+    SELECT link AS Link, note AS Note, type, value, path, topItem FROM map_menu WHERE topItem IS NOT NULL ORDER BY link
+GO
+-- План, исполнение и процент по доходам (строка 1) и расходам (строка 2) бюджета района с цветом @cColor на дату
+CREATE PROCEDURE VJ_REPORT_SAHALIN @cColor int, @date datetime, @mode int = 0 AS
+    SELECT CASE WHEN P.kind = 0 THEN 'Доходы' ELSE 'Расходы' END AS NAME, P.plan AS PLAN,
+        convert(decimal(18,2), isnull((SELECT sum(E.summa) FROM region_exec E WHERE E.corr = P.corr AND E.kind = P.kind AND E.date <= @date), 0)) AS ISP,
+        convert(decimal(18,1), isnull((SELECT sum(E.summa) FROM region_exec E WHERE E.corr = P.corr AND E.kind = P.kind AND E.date <= @date), 0) * 100 / P.plan) AS PROC
+    FROM region_plan P WHERE P.corr = (SELECT CORR FROM armColorCorr WHERE COLOR = @cColor) ORDER BY P.kind
+GO
+-- Сведения о бюджете района (@corr, @mode = 1 - консолидированный) на дату для таблицы карты
+CREATE PROCEDURE VJ_REPORT_DRAMEVIA @corr int, @date datetime, @mode int = 0 AS
+    SELECT 'Бюджет' AS NAME, NULL AS PLAN, NULL AS ISP, NULL AS PROC, 4 AS COLOR, NULL AS DATE
+    UNION ALL
+    SELECT CASE WHEN P.kind = 0 THEN '  Доходы' ELSE '  Расходы' END, P.plan,
+        isnull((SELECT sum(E.summa) FROM region_exec E WHERE E.corr = P.corr AND E.kind = P.kind AND E.date <= @date), 0),
+        isnull((SELECT sum(E.summa) FROM region_exec E WHERE E.corr = P.corr AND E.kind = P.kind AND E.date <= @date), 0) * 100 / P.plan, P.kind + 1, @date
+    FROM region_plan P WHERE P.corr = CASE WHEN @mode = 1 THEN 1 ELSE @corr END
+GO
+-- Информация о районе (узел свода @varKSiLinkTree) за период: строки текста
+CREATE PROCEDURE RO_WEB_GET_MAP_INFO @varKSiLinkTree int, @varKSdBegindate datetime, @varKSdEndDate datetime AS
+    DECLARE @corr int, @name varchar(200)
+    SELECT @corr = CORR, @name = NOTE FROM armColorCorr WHERE SvodCorr = @varKSiLinkTree
+    SELECT @name + ' (' + convert(varchar, @varKSdBegindate, 104) + ' - ' + convert(varchar, @varKSdEndDate, 104) + ')' AS info
+    UNION ALL
+    SELECT CASE WHEN P.kind = 0 THEN 'Доходы' ELSE 'Расходы' END + ': план ' + convert(varchar, P.plan) + ', исполнено ' +
+        convert(varchar, isnull((SELECT sum(E.summa) FROM region_exec E WHERE E.corr = P.corr AND E.kind = P.kind AND E.date BETWEEN @varKSdBegindate AND @varKSdEndDate), 0))
+    FROM region_plan P WHERE P.corr = @corr
+GO
+-- Свод по району @corr_In за период: строки разделов 1 (доходы), 2 (расходы), 3 (источники) в 56 столбцах
+CREATE PROCEDURE VJ_REPORT_SVOD_VALUE @linkRep int, @corr_In int, @dDateBegin datetime, @dDateEnd datetime, @codeDoc varchar(30), @codeDocStr varchar(30),
+    @sumNumStr varchar(30), @fields varchar(500), @from varchar(500), @where varchar(500), @order varchar(500), @group varchar(500) AS
+    DECLARE @corr int, @inc decimal(18,2), @exp decimal(18,2), @sql varchar(8000), @i int
+    SELECT @corr = CORR FROM armColorCorr WHERE SvodCorr = @corr_In OR CORR = @corr_In
+    SELECT @inc = isnull(sum(summa), 0) FROM region_exec WHERE corr = @corr AND kind = 0 AND date BETWEEN @dDateBegin AND @dDateEnd
+    SELECT @exp = isnull(sum(summa), 0) FROM region_exec WHERE corr = @corr AND kind = 1 AND date BETWEEN @dDateBegin AND @dDateEnd
+    CREATE TABLE #lines(orders int, razdel int, name varchar(200), code varchar(20), cbkexp varchar(30), total decimal(18,2))
+    INSERT INTO #lines VALUES (1, 1, 'Доходы бюджета - всего', '010', '00085000000000000000', @inc), (2, 1, 'Налоговые и неналоговые доходы', '011', '00010000000000000000', @inc * 0.6),
+        (3, 1, 'Безвозмездные поступления', '012', '00020000000000000000', @inc * 0.4), (1, 2, 'Расходы бюджета - всего', '200', '00096000000000000000', @exp),
+        (2, 2, 'Общегосударственные вопросы', '210', '00001000000000000000', @exp * 0.3), (3, 2, 'Образование', '220', '00007000000000000000', @exp * 0.7),
+        (1, 3, 'Источники финансирования дефицита', '500', '00090000000000000000', @exp - @inc)
+    SET @sql = 'SELECT orders AS link, name, code, cbkexp, razdel, 0 AS bar, 0 AS gr, orders'
+    SET @i = 8
+    WHILE @i < 56
+    BEGIN
+        SET @sql = @sql + ', convert(decimal(18,4), total * ' + convert(varchar, 1 + (@i - 8) % 8) + ' / 8) AS s' + convert(varchar, @i)
+        SET @i = @i + 1
+    END
+    EXEC (@sql + ' FROM #lines ORDER BY razdel, orders')
+    DROP TABLE #lines
+GO
