@@ -78,7 +78,11 @@ namespace Allabex.Web.ArmRuk
 					return HttpContext.Current.Session[cacheKey];
 				case 2:
 					if(HttpContext.Current.Cache[cacheKey]==null)
-						HttpContext.Current.Cache[cacheKey] =  DeserializedObjectFromFile(cacheKey);
+					{
+						object cached = DeserializedObjectFromFile(cacheKey);
+						if (cached != null)
+							HttpContext.Current.Cache[cacheKey] = cached;
+					}
 					return HttpContext.Current.Cache[cacheKey];
 				case 3:
 					return DeserializedObjectFromFile(cacheKey);
