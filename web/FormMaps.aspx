@@ -90,7 +90,7 @@
             <asp:ImageButton ID="btMonitoring" runat="server" AlternateText="Мониторинг" ImageUrl="App_Themes/Desktop/round/0.gif" />
             <asp:ImageButton ID="btExit" runat="server" AlternateText="Выход" ImageUrl="App_Themes/Desktop/round/0.gif" />
         </div>
-        <asp:Image ID="MapImg" runat="server" />
+        <asp:Image ID="MapImg" runat="server" oncontextmenu="return showmenuNew(event);" />
         <div><asp:Label ID="KoordXY" runat="server" /></div>
         <asp:Label ID="Label1" runat="server" />
         <asp:Label ID="Label2" runat="server" />

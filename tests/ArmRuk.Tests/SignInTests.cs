@@ -35,9 +35,15 @@ public class SignInTests
     }
 
     [Fact]
-    public void PageWithoutSignIn_SendsToLoginWithResetMessage()
+    public void RootAndPagesWithoutSignIn_LeadToLoginPage()
     {
         var b = new Browser();
+        var root = b.Send(HttpMethod.Get, "/");
+        Assert.Equal("/Login.aspx", root.Headers.Location.ToString());
+        var login = b.Follow(root);
+        Assert.Contains("<title>::: Мобильный центр управления бюджетом. Регистрация в системе.</title>", login);
+        Assert.Contains("name=\"tbPassword\"", login);
+
         var r = b.Send(HttpMethod.Get, "ControlPanel.aspx");
         Assert.Equal("/Login.aspx?err=Auth", r.Headers.Location.ToString());
         Assert.Contains("Произошел сброс сессии. Необходимо подключиться заново", b.Follow(r));
