@@ -39,26 +39,24 @@ public sealed class Select : Stmt
     public bool Distinct;
     public Expr Top;
     public List<SelectItem> Items = new();
-    public string Into;
     public List<FromItem> From = new();
     public Expr Where, Having;
     public List<Expr> GroupBy = new();
     public List<(Expr E, bool Desc)> OrderBy = new();
-    public List<(bool All, string Op, Select S)> Unions = new();
+    public List<(bool All, Select S)> Unions = new();
 }
 public sealed class Block : Stmt { public List<Stmt> Body = new(); }
 public sealed class Declare : Stmt { public List<(string Name, SqlType Type, Expr Init)> Vars = new(); }
 public sealed class SetVar : Stmt { public string Name; public string Op; public Expr E; }
 public sealed class Noop : Stmt { }
-public sealed class Insert : Stmt { public List<string> Table; public List<string> Cols; public List<List<Expr>> Values; public Select Query; public Exec ExecSrc; }
-public sealed class Update : Stmt { public List<string> Table; public List<(string Col, Expr E)> Sets = new(); public List<FromItem> From = new(); public Expr Where; }
+public sealed class Insert : Stmt { public List<string> Table; public List<string> Cols; public List<List<Expr>> Values; public Select Query; }
+public sealed class Update : Stmt { public List<string> Table; public List<(string Col, Expr E)> Sets = new(); public Expr Where; }
 public sealed class Delete : Stmt { public List<string> Table; public Expr Where; }
 public sealed class ColumnDef { public string Name; public SqlType Type; public bool NotNull, PrimaryKey, Identity; public Expr Default; }
 public sealed class CreateTable : Stmt { public List<string> Name; public List<ColumnDef> Cols = new(); }
 public sealed class DropTable : Stmt { public List<string> Name; public bool IfExists; }
 public sealed class If : Stmt { public Expr Cond; public Stmt Then, Else; }
 public sealed class While : Stmt { public Expr Cond; public Stmt Body; }
-public sealed class LoopJump : Stmt { public bool Break; }
 public sealed class ExecArg { public string Name; public Expr Value; public bool Output; }
 public sealed class Exec : Stmt { public string Proc; public Expr Dynamic; public List<ExecArg> Args = new(); public string ReturnVar; }
 public sealed class Return : Stmt { public Expr E; }

@@ -14,23 +14,14 @@ public static class Builtins
         db.CreateFunction<object, object, object>("tsql_add", (a, b) => Out(Add(N(a), N(b))));
         db.CreateFunction<string, object, long, object>("tsql_convert", (type, v, style) =>
             Out(Values.Cast(N(v), new Parser("x " + type).ParseTypeAfterName(), (int)style)));
-        db.CreateFunction<object, object>("tsql_len", v => N(v) == null ? DBNull.Value : (long)Values.ToText(v).TrimEnd().Length);
         db.CreateFunction<object, long, object>("tsql_right", (v, n) =>
         {
             var str = Values.ToText(N(v));
             return str == null ? DBNull.Value : str.Substring(Math.Max(0, str.Length - (int)n));
         });
-        db.CreateFunction<object, long, object>("tsql_replicate", (v, n) => N(v) == null ? DBNull.Value : string.Concat(Enumerable.Repeat(Values.ToText(v), (int)Math.Max(0, n))));
-        db.CreateFunction<long, string>("tsql_space", n => new string(' ', (int)Math.Max(0, n)));
-        db.CreateFunction<object, object>("tsql_floor", v => N(v) == null ? DBNull.Value : v is long ? v : Math.Floor(System.Convert.ToDouble(v, CultureInfo.InvariantCulture)));
-        db.CreateFunction<object, object>("tsql_ceiling", v => N(v) == null ? DBNull.Value : v is long ? v : Math.Ceiling(System.Convert.ToDouble(v, CultureInfo.InvariantCulture)));
-        db.CreateFunction<object, object>("tsql_sign", v => N(v) == null ? DBNull.Value : (long)Math.Sign(System.Convert.ToDouble(v, CultureInfo.InvariantCulture)));
-        db.CreateFunction<object, object>("tsql_str", v => N(v) == null ? DBNull.Value : Math.Round(System.Convert.ToDouble(v, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture).PadLeft(10));
         db.CreateFunction("tsql_getdate", () => Values.DateText(DateTime.Now));
         db.CreateFunction("tsql_newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
         db.CreateFunction("tsql_suser_sname", () => s.Login);
-        db.CreateFunction("tsql_user_name", () => s.Login);
-        db.CreateFunction("tsql_db_name", () => "budget");
         db.CreateFunction("tsql_user_id", () => s.Uid);
         db.CreateFunction<object, object>("tsql_user_id", name =>
         {
@@ -53,13 +44,6 @@ public static class Builtins
             int k = (int)System.Convert.ToDouble(n, CultureInfo.InvariantCulture);
             return Values.DateText(Part(part) switch { "year" => x.AddYears(k), "quarter" => x.AddMonths(3 * k), "month" => x.AddMonths(k), "day" or "dayofyear" or "weekday" => x.AddDays(k),
                 "week" => x.AddDays(7 * k), "hour" => x.AddHours(k), "minute" => x.AddMinutes(k), "second" => x.AddSeconds(k), _ => throw new SqlError(155, $"'{part}' is not a recognized datepart option.") });
-        });
-        db.CreateFunction<string, object, object, object>("tsql_datediff", (part, a, b) =>
-        {
-            if (N(a) == null || N(b) == null) return DBNull.Value;
-            var x = Values.ToDate(a); var y = Values.ToDate(b);
-            return (long)(Part(part) switch { "year" => y.Year - x.Year, "month" => (y.Year - x.Year) * 12 + y.Month - x.Month, "day" => (y.Date - x.Date).TotalDays,
-                "hour" => Math.Floor((y - x).TotalHours), "minute" => Math.Floor((y - x).TotalMinutes), "second" => Math.Floor((y - x).TotalSeconds), _ => throw new SqlError(155, $"'{part}' is not a recognized datepart option.") });
         });
     }
 

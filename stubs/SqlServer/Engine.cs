@@ -11,7 +11,7 @@ public sealed class Scope
 {
     readonly Dictionary<string, Variable> vars = new(StringComparer.OrdinalIgnoreCase);
     public object ReturnValue;
-    public bool Returned, Breaking, Continuing;
+    public bool Returned;
     public Variable Find(string name) => vars.TryGetValue(name, out var v) ? v : null;
     public void Declare(string name, SqlType type, object value) => vars[name] = new Variable { Type = type, Value = Values.Cast(value, type) };
 }
@@ -224,7 +224,7 @@ public sealed class Session : IDisposable
                 foreach (var x in b.Body)
                 {
                     Exec(x, scope);
-                    if (scope.Returned || scope.Breaking || scope.Continuing) return;
+                    if (scope.Returned) return;
                 }
                 return;
             case Declare d:
@@ -248,13 +248,8 @@ public sealed class Session : IDisposable
                 {
                     if (!Values.Truth(Eval(new Case { Whens = { (w.Cond, new Lit { Value = 1L }) }, Else = new Lit { Value = 0L } }, scope))) return;
                     Exec(w.Body, scope);
-                    scope.Continuing = false;
-                    if (scope.Breaking) { scope.Breaking = false; return; }
                     if (scope.Returned) return;
                 }
-                return;
-            case LoopJump j:
-                if (j.Break) scope.Breaking = true; else scope.Continuing = true;
                 return;
             case Return r:
                 scope.ReturnValue = r.E == null ? null : Eval(r.E, scope);
@@ -266,7 +261,6 @@ public sealed class Session : IDisposable
                     var tr = new Translator(this, scope);
                     var sql = new StringBuilder("UPDATE ").Append(Translator.TableName(u.Table)).Append(" SET ");
                     sql.Append(string.Join(", ", u.Sets.Select(x => Translator.Q(x.Col) + " = " + tr.Expr(x.E))));
-                    if (u.From.Count > 0) sql.Append(" FROM ").Append(tr.From(u.From));
                     if (u.Where != null) sql.Append(" WHERE ").Append(tr.Expr(u.Where));
                     Run(sql.ToString(), tr.Params);
                     return;
@@ -311,11 +305,6 @@ public sealed class Session : IDisposable
     void ExecSelect(Select q, Scope scope)
     {
         var tr = new Translator(this, scope);
-        if (q.Into != null)
-        {
-            Run("CREATE " + (q.Into.StartsWith('#') ? "TEMP " : "") + "TABLE " + Translator.Q(q.Into) + " AS " + tr.Select(q, false), tr.Params);
-            return;
-        }
         bool assign = q.Items.Any(i => i.AssignVar != null);
         string sql = tr.Select(q, true);
         var rs = Query(sql, tr.Params);
@@ -342,26 +331,8 @@ public sealed class Session : IDisposable
         string head = "INSERT INTO " + Translator.TableName(ins.Table) + (ins.Cols != null ? " (" + string.Join(", ", ins.Cols.Select(Translator.Q)) + ")" : "");
         if (ins.Values != null)
             Run(head + " VALUES " + string.Join(", ", ins.Values.Select(r => "(" + string.Join(", ", r.Select(tr.Expr)) + ")")), tr.Params);
-        else if (ins.Query != null)
-            Run(head + " " + tr.Select(ins.Query, false), tr.Params);
         else
-        {
-            var saved = sink;
-            var captured = new List<ResultSet>();
-            sink = captured;
-            try { ExecProc(ins.ExecSrc, scope); }
-            finally { sink = saved; }
-            long count = 0;
-            foreach (var rs in captured)
-                foreach (var row in rs.Rows)
-                {
-                    var pars = new Dictionary<string, object>();
-                    for (int i = 0; i < row.Length; i++) pars["@p" + i] = row[i];
-                    Run(head + " VALUES (" + string.Join(", ", pars.Keys) + ")", pars);
-                    count++;
-                }
-            RowCount = count;
-        }
+            Run(head + " " + tr.Select(ins.Query, false), tr.Params);
     }
 
     // даты - текстом, десятичные - с вещественной привязкой (иначе целое значение делится нацело), строки без учета регистра

@@ -10,9 +10,7 @@ public sealed class Token
     public TokKind Kind;
     public string Text;      // имя без скобок, значение строки, число или оператор
     public bool Quoted;      // [имя] или "имя"
-    public bool Unicode;     // N'...'
     public int Pos;
-    public override string ToString() => Kind == TokKind.Str ? "'" + Text + "'" : Text;
     public bool Is(string word) => (Kind == TokKind.Ident && !Quoted || Kind == TokKind.Op) && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
 }
 
@@ -37,7 +35,7 @@ public static class Lexer
             if ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\'')
             {
                 i++;
-                list.Add(new Token { Kind = TokKind.Str, Text = ReadQuoted(sql, ref i, '\''), Unicode = true, Pos = start });
+                list.Add(new Token { Kind = TokKind.Str, Text = ReadQuoted(sql, ref i, '\''), Pos = start });
                 continue;
             }
             if (c == '\'') { list.Add(new Token { Kind = TokKind.Str, Text = ReadQuoted(sql, ref i, '\''), Pos = start }); continue; }

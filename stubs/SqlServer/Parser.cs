@@ -86,8 +86,6 @@ public sealed class Parser
             case "WHILE":
                 p++;
                 return new While { Cond = Expression(), Body = Statement() };
-            case "BREAK": p++; return new LoopJump { Break = true };
-            case "CONTINUE": p++; return new LoopJump { Break = false };
             case "EXEC": case "EXECUTE": p++; return ParseExec();
             case "INSERT": return ParseInsert();
             case "UPDATE": return ParseUpdate();
@@ -99,7 +97,6 @@ public sealed class Parser
                     if (Accept("WHERE")) d.Where = Expression();
                     return d;
                 }
-            case "TRUNCATE": p++; Expect("TABLE"); return new Delete { Table = Name() };
             case "CREATE": case "ALTER": return ParseCreate();
             case "DROP":
                 {
@@ -258,7 +255,6 @@ public sealed class Parser
             ins.Query = ParseSelect();
             if (paren) Expect(")");
         }
-        else if (Accept("EXEC") || Accept("EXECUTE")) ins.ExecSrc = ParseExec();
         else throw Syntax();
         return ins;
     }
@@ -274,7 +270,6 @@ public sealed class Parser
             Expect("=");
             u.Sets.Add((col, Expression()));
         } while (Accept(","));
-        if (Accept("FROM")) u.From = FromList();
         if (Accept("WHERE")) u.Where = Expression();
         return u;
     }
@@ -373,19 +368,14 @@ public sealed class Parser
             Accept("PERCENT");
         }
         do s.Items.Add(SelectItem()); while (Accept(","));
-        if (Accept("INTO")) s.Into = string.Join(".", Name());
         if (Accept("FROM")) s.From = FromList();
         if (Accept("WHERE")) s.Where = Expression();
         if (Is("GROUP")) { p++; Expect("BY"); do s.GroupBy.Add(Expression()); while (Accept(",")); }
         if (Accept("HAVING")) s.Having = Expression();
-        while (Is("UNION") || Is("EXCEPT") || Is("INTERSECT"))
+        while (Accept("UNION"))
         {
-            string op = t[p++].Text.ToUpperInvariant();
             bool all = Accept("ALL");
-            bool paren = Accept("(");
-            var u = ParseSelect();
-            if (paren) Expect(")");
-            s.Unions.Add((all, op, u));
+            s.Unions.Add((all, ParseSelect()));
         }
         if (Is("ORDER"))
         {
@@ -398,7 +388,6 @@ public sealed class Parser
                 s.OrderBy.Add((e, desc));
             } while (Accept(","));
         }
-        if (Is("OPTION")) { p++; Expect("("); while (!Accept(")")) p++; }
         return s;
     }
 
@@ -466,7 +455,6 @@ public sealed class Parser
         }
         if (Accept("AS")) s.Alias = Ident();
         else if (Cur.Kind == TokKind.Ident && (Cur.Quoted || !Reserved.Contains(Cur.Text))) s.Alias = Ident();
-        if (Is("WITH") && Peek().Is("(")) { p += 2; while (!Accept(")")) p++; }
         return s;
     }
 

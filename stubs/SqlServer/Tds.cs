@@ -30,7 +30,6 @@ public sealed class TdsConnection
                     case 0x10: if (!Login(data)) return; break;
                     case 0x01: Batch(data); break;
                     case 0x06: Send(Done(0x0020, 0)); break;
-                    case 0x0E: Send(Done(0, 0)); break;
                     default: Send(Error(new SqlError(50000, $"Unsupported TDS packet type {type}."), 20), Done(0x0002, 0)); break;
                 }
             }

@@ -109,11 +109,7 @@ public sealed class Translator
                 case "isnull": return "ifnull(" + Args(c) + ")";
                 case "coalesce": case "nullif": case "abs": case "upper": case "lower": case "ltrim": case "rtrim": case "replace": case "round":
                     return c.Name + "(" + Args(c) + ")";
-                case "substring": return "substr(" + Args(c) + ")";
-                case "left": return "substr(" + Expr(c.Args[0]) + ", 1, " + Expr(c.Args[1]) + ")";
-                case "charindex": return "instr(" + Expr(c.Args[1]) + ", " + Expr(c.Args[0]) + ")";
-                case "len": case "right": case "replicate": case "space": case "floor": case "ceiling": case "str":
-                case "getdate": case "newid": case "user_id": case "suser_sname": case "user_name": case "object_id": case "db_name": case "sign":
+                case "right": case "getdate": case "newid": case "user_id": case "suser_sname": case "object_id":
                     return "tsql_" + c.Name + "(" + Args(c) + ")";
                 case "year": case "month": case "day":
                     return "tsql_datepart('" + c.Name + "', " + Expr(c.Args[0]) + ")";
@@ -121,8 +117,6 @@ public sealed class Translator
                     return "tsql_datepart('" + Word(c.Args[0]) + "', " + Expr(c.Args[1]) + ")";
                 case "dateadd":
                     return "tsql_dateadd('" + Word(c.Args[0]) + "', " + Expr(c.Args[1]) + ", " + Expr(c.Args[2]) + ")";
-                case "datediff":
-                    return "tsql_datediff('" + Word(c.Args[0]) + "', " + Expr(c.Args[1]) + ", " + Expr(c.Args[2]) + ")";
             }
             if (!s.Engine.Functions.ContainsKey(c.Name))
                 throw new SqlError(195, $"'{c.Name}' is not a recognized built-in function name.");
@@ -192,8 +186,8 @@ public sealed class Translator
         if (q.Where != null) sb.Append(" WHERE ").Append(Expr(q.Where));
         if (q.GroupBy.Count > 0) sb.Append(" GROUP BY ").Append(string.Join(", ", q.GroupBy.Select(Expr)));
         if (q.Having != null) sb.Append(" HAVING ").Append(Expr(q.Having));
-        foreach (var (all, op, u) in q.Unions)
-            sb.Append(op == "UNION" ? (all ? " UNION ALL " : " UNION ") : " " + op + " ").Append(Select(u, false));
+        foreach (var (all, u) in q.Unions)
+            sb.Append(all ? " UNION ALL " : " UNION ").Append(Select(u, false));
         if (q.OrderBy.Count > 0)
             sb.Append(" ORDER BY ").Append(string.Join(", ", q.OrderBy.Select(o => Expr(o.E) + (o.Desc ? " DESC" : ""))));
         if (q.Top != null) sb.Append(" LIMIT ").Append(Expr(q.Top));
@@ -237,15 +231,13 @@ public sealed class Translator
             case Call c:
                 switch (c.Name)
                 {
-                    case "count": case "len": case "charindex": case "year": case "month": case "day": case "datepart": case "datediff":
-                    case "user_id": case "object_id": case "sign": return SqlType.Of("int");
+                    case "count": case "year": case "month": case "day": case "datepart": case "user_id": case "object_id": return SqlType.Of("int");
                     case "count_big": return SqlType.Of("bigint");
                     case "getdate": case "dateadd": return SqlType.Of("datetime");
                     case "newid": return SqlType.Of("uniqueidentifier");
-                    case "sum": case "min": case "max": case "avg": case "isnull": case "coalesce": case "abs": case "round": case "nullif": case "floor": case "ceiling":
+                    case "sum": case "min": case "max": case "avg": case "isnull": case "coalesce": case "abs": case "round": case "nullif":
                         return c.Args.Count > 0 ? TypeOf(c.Args[0]) : null;
-                    case "substring": case "left": case "right": case "upper": case "lower": case "ltrim": case "rtrim": case "replace":
-                    case "replicate": case "space": case "str": case "suser_sname": case "user_name": case "db_name": return SqlType.Of("nvarchar");
+                    case "right": case "upper": case "lower": case "ltrim": case "rtrim": case "replace": case "suser_sname": return SqlType.Of("nvarchar");
                 }
                 return s.Engine.Functions.TryGetValue(c.Name, out var f) ? f.Returns : null;
         }

@@ -8,8 +8,7 @@ public static class Values
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     static readonly string[] DateFormats =
     {
-        "yyyyMMdd", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.fff", "yyyyMMdd HH:mm", "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.fff",
-        "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.fff", "dd.MM.yyyy", "dd.MM.yyyy HH:mm:ss", "yyyy.MM.dd", "d.M.yyyy", "dd/MM/yyyy", "MM/dd/yyyy HH:mm:ss"
+        "yyyyMMdd", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.fff", "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "dd.MM.yyyy"
     };
 
     public static bool IsNull(object v) => v == null || v is DBNull;
@@ -78,13 +77,6 @@ public static class Values
     {
         112 => d.ToString("yyyyMMdd", Inv),
         104 => d.ToString("dd.MM.yyyy", Inv),
-        4 => d.ToString("dd.MM.yy", Inv),
-        103 => d.ToString("dd/MM/yyyy", Inv),
-        101 => d.ToString("MM/dd/yyyy", Inv),
-        102 => d.ToString("yyyy.MM.dd", Inv),
-        108 => d.ToString("HH:mm:ss", Inv),
-        120 => d.ToString("yyyy-MM-dd HH:mm:ss", Inv),
-        121 => d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv),
         _ => d.ToString("MMM dd yyyy h:mmtt", Inv)
     };
 

@@ -133,6 +133,16 @@ CREATE PROCEDURE LIST @cObjCode varchar(30), @RID uniqueidentifier = NULL AS
         SELECT R.link, R.date, R.number, R.baccount, R.bcorr FROM rem1 R
         WHERE R.object = dbo.obj_id(@cObjCode) AND (@RID IS NULL OR R.link IN (SELECT link FROM sys_link WHERE RID = @RID))
         ORDER BY R.date
+    ELSE IF @cObjCode = 'PLAT_PORUCH'
+        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS RECIPIENT, P.exec FROM pay_docs P JOIN s_corr C ON C.link = P.corr3
+        WHERE P.part = 1 AND P.row = 3 ORDER BY P.date DESC, P.number
+    ELSE IF @cObjCode = 'INC_NOTICE'
+        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS PAYER FROM pay_docs P JOIN s_corr C ON C.link = P.corr
+        WHERE P.part = 1 AND P.row <> 3 ORDER BY P.date DESC, P.number
+    ELSE IF @cObjCode = 'DOCUMENTS_ACCSTATE'
+        SELECT link, name FROM acc_kinds ORDER BY link
+    ELSE
+        RAISERROR('Неизвестный вид документов', 16, 1)
 GO
 CREATE PROCEDURE EDIT @Link int, @ObjCode varchar(30) AS
     IF @ObjCode = 'DOCUMENTS_0531775'
@@ -256,20 +266,6 @@ GO
 CREATE PROCEDURE GET_OBJECT_FIELDS @cObj varchar(30) AS
     SELECT obj_code, title, visible, orders, field_data FROM obj_fields WHERE obj = @cObj ORDER BY orders
 GO
-ALTER PROCEDURE LIST @cObjCode varchar(30), @RID uniqueidentifier = NULL AS
-    IF @cObjCode = 'DOCUMENTS_0531775'
-        SELECT R.link, R.date, R.number, R.baccount, R.bcorr FROM rem1 R
-        WHERE R.object = dbo.obj_id(@cObjCode) AND (@RID IS NULL OR R.link IN (SELECT link FROM sys_link WHERE RID = @RID))
-        ORDER BY R.date
-    ELSE IF @cObjCode = 'PLAT_PORUCH'
-        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS RECIPIENT, P.exec FROM pay_docs P JOIN s_corr C ON C.link = P.corr3
-        WHERE P.part = 1 AND P.row = 3 ORDER BY P.date DESC, P.number
-    ELSE IF @cObjCode = 'INC_NOTICE'
-        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS PAYER FROM pay_docs P JOIN s_corr C ON C.link = P.corr
-        WHERE P.part = 1 AND P.row <> 3 ORDER BY P.date DESC, P.number
-    ELSE
-        RAISERROR('Неизвестный вид документов', 16, 1)
-GO
 CREATE PROCEDURE PRINT_PLAT @RID uniqueidentifier AS
     SELECT P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.name AS PAYER, C.caccount AS PAYER_ACC, C3.name AS RECIPIENT, C3.caccount AS RECIPIENT_ACC
     FROM sys_link L JOIN pay_docs P ON P.link = L.link JOIN s_corr C ON C.link = P.corr JOIN s_corr C3 ON C3.link = P.corr3
@@ -318,22 +314,6 @@ INSERT INTO acc_dict(kind, caccount, corr, baccount, state, inn)
     FROM s_corr WHERE link IN (6, 7, 8) OR link >= 20
 INSERT INTO acc_dict(kind, caccount, corr, baccount, state, inn)
     SELECT 302, '04101' + right('000000' + convert(varchar, link * 41), 6), link, 1, 1, '77' + convert(varchar, 20000000 + link) FROM s_corr WHERE link BETWEEN 2 AND 5
-GO
-ALTER PROCEDURE LIST @cObjCode varchar(30), @RID uniqueidentifier = NULL AS
-    IF @cObjCode = 'DOCUMENTS_0531775'
-        SELECT R.link, R.date, R.number, R.baccount, R.bcorr FROM rem1 R
-        WHERE R.object = dbo.obj_id(@cObjCode) AND (@RID IS NULL OR R.link IN (SELECT link FROM sys_link WHERE RID = @RID))
-        ORDER BY R.date
-    ELSE IF @cObjCode = 'PLAT_PORUCH'
-        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS RECIPIENT, P.exec FROM pay_docs P JOIN s_corr C ON C.link = P.corr3
-        WHERE P.part = 1 AND P.row = 3 ORDER BY P.date DESC, P.number
-    ELSE IF @cObjCode = 'INC_NOTICE'
-        SELECT P.link, P.number AS NUMBER, P.date AS DATE, P.sum_calc AS SUMMA, C.sname AS PAYER FROM pay_docs P JOIN s_corr C ON C.link = P.corr
-        WHERE P.part = 1 AND P.row <> 3 ORDER BY P.date DESC, P.number
-    ELSE IF @cObjCode = 'DOCUMENTS_ACCSTATE'
-        SELECT link, name FROM acc_kinds ORDER BY link
-    ELSE
-        RAISERROR('Неизвестный вид документов', 16, 1)
 GO
 -- Справочник счетов ведомости @varn
 CREATE PROCEDURE dict_state_list @varn int AS
