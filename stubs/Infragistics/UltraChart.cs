@@ -11,13 +11,14 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Infragistics.UltraChart.Resources;
 using Infragistics.UltraChart.Resources.Appearance;
 using Infragistics.UltraChart.Shared.Styles;
 
 namespace Infragistics.UltraChart.Shared.Styles
 {
     public enum ChartType { ColumnChart, BarChart, LineChart, AreaChart, PieChart, CandleChart, StackColumnChart, StackBarChart, ColumnChart3D, BarChart3D, PieChart3D, LineChart3D }
-    public enum AxisItemLabelFormat { None, DataValue, Custom, ItemLabel }
+    public enum AxisItemLabelFormat { DataValue, Custom }
     public enum NullHandling { Zero, DontPlot, InterpolateSimple }
 }
 
@@ -126,6 +127,19 @@ namespace Infragistics.WebUI.UltraWebChart
             return "#4a7ebb";
         }
 
+        // подпись столбца: рисовальщик подписей из LabelHash для формата "<ИМЯ>", иначе имя столбца
+        private string Caption(DataColumn c, int column)
+        {
+            string key = (Axis.Y.Labels.ItemFormatString ?? "").Trim('<', '>');
+            IRenderLabel renderer = LabelHash == null ? null : LabelHash[key] as IRenderLabel;
+            if (renderer == null)
+                return c.ColumnName;
+            Hashtable context = new Hashtable();
+            context["DATA_COLUMN"] = column;
+            string text = renderer.ToString(context);
+            return text == "" ? c.ColumnName : text;
+        }
+
         private static bool IsNumber(DataColumn c)
         {
             return c.DataType != typeof(string) && c.DataType != typeof(DateTime) && c.DataType != typeof(bool);
@@ -153,8 +167,8 @@ namespace Infragistics.WebUI.UltraWebChart
             bool line = ChartType == ChartType.LineChart || ChartType == ChartType.LineChart3D;
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("<table class='chart-data {0}'><tr><th></th>", ChartType);
-            foreach (DataColumn c in values)
-                sb.AppendFormat("<th>{0}</th>", HttpUtility.HtmlEncode(c.ColumnName));
+            for (int j = 0; j < values.Count; j++)
+                sb.AppendFormat("<th>{0}</th>", HttpUtility.HtmlEncode(Caption(values[j], j)));
             sb.Append("</tr>");
             for (int i = 0; i < bound.Rows.Count; i++)
             {

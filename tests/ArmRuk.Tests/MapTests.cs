@@ -59,7 +59,7 @@ public class MapTests
         Assert.Contains("<td>Образование</td>", page);
 
         var chart = b.Get("FormMapPlanChart.aspx?tip=1");
-        Assert.Contains("<div class='chart-title'>Исполнение плана по расходам.</div>", chart);
+        Assert.Contains("<div class='chart-title'>Исполнение плана по расходам.</div><table class='chart-data BarChart'><tr><th></th><th>Исполнено</th><th>Запланировано</th><th>NAME</th></tr>", chart);
         var plan = Db.Query("EXEC VJ_REPORT_SAHALIN 15119440, '" + Db.Query("SELECT dbo.get_val('NASTR_END_DATE', 'DATE_VALUE', 0)").Rows[0][0] + "'");
         decimal proc = (decimal)plan.Rows[1]["PROC"];
         Assert.Contains("<tr><th>Северный район  [" + proc.ToString(new System.Globalization.CultureInfo("ru-RU")) + "%]</th>", chart);
