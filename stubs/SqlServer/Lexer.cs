@@ -10,7 +10,6 @@ public sealed class Token
     public TokKind Kind;
     public string Text;      // имя без скобок, значение строки, число или оператор
     public bool Quoted;      // [имя] или "имя"
-    public int Pos;
     public bool Is(string word) => (Kind == TokKind.Ident && !Quoted || Kind == TokKind.Op) && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
 }
 
@@ -35,31 +34,31 @@ public static class Lexer
             if ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\'')
             {
                 i++;
-                list.Add(new Token { Kind = TokKind.Str, Text = ReadQuoted(sql, ref i, '\''), Pos = start });
+                list.Add(new Token { Kind = TokKind.Str, Text = ReadQuoted(sql, ref i, '\'') });
                 continue;
             }
-            if (c == '\'') { list.Add(new Token { Kind = TokKind.Str, Text = ReadQuoted(sql, ref i, '\''), Pos = start }); continue; }
+            if (c == '\'') { list.Add(new Token { Kind = TokKind.Str, Text = ReadQuoted(sql, ref i, '\'') }); continue; }
             if (c == '[')
             {
                 int e = sql.IndexOf(']', i + 1);
                 if (e < 0) throw new SqlError(102, "Incorrect syntax near '['.");
-                list.Add(new Token { Kind = TokKind.Ident, Text = sql.Substring(i + 1, e - i - 1), Quoted = true, Pos = start });
+                list.Add(new Token { Kind = TokKind.Ident, Text = sql.Substring(i + 1, e - i - 1), Quoted = true });
                 i = e + 1;
                 continue;
             }
-            if (c == '"') { list.Add(new Token { Kind = TokKind.Ident, Text = ReadQuoted(sql, ref i, '"'), Quoted = true, Pos = start }); continue; }
+            if (c == '"') { list.Add(new Token { Kind = TokKind.Ident, Text = ReadQuoted(sql, ref i, '"'), Quoted = true }); continue; }
             if (c == '@')
             {
                 i++;
                 while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '@' || sql[i] == '#' || sql[i] == '$')) i++;
-                list.Add(new Token { Kind = TokKind.Var, Text = sql.Substring(start, i - start), Pos = start });
+                list.Add(new Token { Kind = TokKind.Var, Text = sql.Substring(start, i - start) });
                 continue;
             }
             if (char.IsLetter(c) || c == '_' || c == '#')
             {
                 i++;
                 while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '#' || sql[i] == '$')) i++;
-                list.Add(new Token { Kind = TokKind.Ident, Text = sql.Substring(start, i - start), Pos = start });
+                list.Add(new Token { Kind = TokKind.Ident, Text = sql.Substring(start, i - start) });
                 continue;
             }
             if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
@@ -70,25 +69,25 @@ public static class Lexer
                     i += 2;
                     while (i < n && char.IsDigit(sql[i])) i++;
                 }
-                list.Add(new Token { Kind = TokKind.Num, Text = sql.Substring(start, i - start), Pos = start });
+                list.Add(new Token { Kind = TokKind.Num, Text = sql.Substring(start, i - start) });
                 continue;
             }
             string two = i + 1 < n ? sql.Substring(i, 2) : "";
             if (two is "<>" or "!=" or "<=" or ">=" or "!<" or "!>" or "+=" or "-=")
             {
-                list.Add(new Token { Kind = TokKind.Op, Text = two, Pos = start });
+                list.Add(new Token { Kind = TokKind.Op, Text = two });
                 i += 2;
                 continue;
             }
             if ("(),.;=<>+-*/%&|^~".IndexOf(c) >= 0)
             {
-                list.Add(new Token { Kind = TokKind.Op, Text = c.ToString(), Pos = start });
+                list.Add(new Token { Kind = TokKind.Op, Text = c.ToString() });
                 i++;
                 continue;
             }
             throw new SqlError(102, $"Incorrect syntax near '{c}'.");
         }
-        list.Add(new Token { Kind = TokKind.End, Text = "", Pos = n });
+        list.Add(new Token { Kind = TokKind.End, Text = "" });
         return list;
     }
 
