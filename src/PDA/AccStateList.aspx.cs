@@ -37,18 +37,18 @@ namespace Allabex.Web.ArmRuk
                 text += String.Format("<td width='45%'>" +
                         "<div class='buble'>" +
                         "<div class='top'><img alt='' src='App_Themes/Desktop/round/0.gif'><div>&nbsp;</div></div>" +
-                        "<div class='body'><a href='AccState.aspx?varn={0}'>" +
+                        "<div class='body'><a href='{2}AccState.aspx?varn={0}'>" +
                         "<div>" +
                         "<table>" +
                         "<tr>" +
-                            "<td align='center'><a href='AccState.aspx?varn={0}'>" +
+                            "<td align='center'><a href='{2}AccState.aspx?varn={0}'>" +
                             "<img border='0' src='images/acc_state.png' id='img0' /></a></td>" +
-                            "<td align='justify' style='font-size: 13px;'><a href='AccState.aspx?varn={0}'>{1}</a></td>" +
+                            "<td align='justify' style='font-size: 13px;'><a href='{2}AccState.aspx?varn={0}'>{1}</a></td>" +
                         "</tr>" +
                         "</table>" +
                         "</div></a></div>" +
                         "<div class='bot'><img alt='' src='App_Themes/Desktop/round/0.gif'><div>&nbsp;</div></div>" +
-                        "</div></td>", row["link"], row["name"]);
+                        "</div></td>", row["link"], row["name"], Base.Vars.User.IsPDA ? "pda." : "");
                 
                 if (!f) text += "</tr>";
                 f = !f;          

@@ -55,4 +55,14 @@ public class AccountTests
         var bad = b.Send(HttpMethod.Get, "AccState.aspx?varn=301&v=1,2");
         Assert.Contains("Некорректные входные параметры.", bad.Content.ReadAsStringAsync().Result);
     }
+
+    [Fact]
+    public void PdaStatementList_LeadsToPdaAccountState_WhoseFieldOpensPdaDictionary()
+    {
+        var b = new Browser { UserAgent = "ArmRukTests-Acc/1.0" };
+        b.SignIn("ivanov", "ivanov1", pda: true);
+        Assert.Contains("<a href='pda.AccState.aspx?varn=301'>Лицевые счета получателей бюджетных средств</a>", b.Get("pda.AccStateList.aspx"));
+        Assert.Contains("pda.Dictionary.aspx?type=acc&amp;varn=&#39; + varn + &#39;&amp;Opener=pda.AccState.aspx", b.Get("pda.AccState.aspx?varn=301"));
+        b.SignIn("ivanov", "ivanov1");
+    }
 }
