@@ -81,14 +81,14 @@
     <form id="Form1" runat="server">
         <h3><asp:Label ID="NameMap" runat="server" /></h3>
         <div>
-            <asp:ImageButton ID="imDate" runat="server" AlternateText="Период" ImageUrl="App_Themes/Desktop/round/0.gif" />
+            <asp:ImageButton ID="imDate" runat="server" AlternateText="Период" ToolTip="Период" ImageUrl="App_Themes/Desktop/button.gif" />
             <asp:Label ID="lbDate" runat="server" />
-            <asp:ImageButton ID="btSettings" runat="server" AlternateText="Настройки" ImageUrl="App_Themes/Desktop/round/0.gif" />
-            <asp:ImageButton ID="btPlanD" runat="server" AlternateText="План по доходам" ImageUrl="App_Themes/Desktop/round/0.gif" />
-            <asp:ImageButton ID="btPlanR" runat="server" AlternateText="План по расходам" ImageUrl="App_Themes/Desktop/round/0.gif" />
-            <asp:ImageButton ID="btInpayments" runat="server" AlternateText="Поступления" ImageUrl="App_Themes/Desktop/round/0.gif" />
-            <asp:ImageButton ID="btMonitoring" runat="server" AlternateText="Мониторинг" ImageUrl="App_Themes/Desktop/round/0.gif" />
-            <asp:ImageButton ID="btExit" runat="server" AlternateText="Выход" ImageUrl="App_Themes/Desktop/round/0.gif" />
+            <asp:ImageButton ID="btSettings" runat="server" AlternateText="Настройки" ToolTip="Настройки" ImageUrl="App_Themes/Desktop/button.gif" />
+            <asp:ImageButton ID="btPlanD" runat="server" AlternateText="План по доходам" ToolTip="План по доходам" ImageUrl="App_Themes/Desktop/button.gif" />
+            <asp:ImageButton ID="btPlanR" runat="server" AlternateText="План по расходам" ToolTip="План по расходам" ImageUrl="App_Themes/Desktop/button.gif" />
+            <asp:ImageButton ID="btInpayments" runat="server" AlternateText="Поступления" ToolTip="Поступления" ImageUrl="App_Themes/Desktop/button.gif" />
+            <asp:ImageButton ID="btMonitoring" runat="server" AlternateText="Мониторинг" ToolTip="Мониторинг" ImageUrl="App_Themes/Desktop/button.gif" />
+            <asp:ImageButton ID="btExit" runat="server" AlternateText="Выход" ToolTip="Выход" ImageUrl="App_Themes/Desktop/button.gif" />
         </div>
         <asp:Image ID="MapImg" runat="server" oncontextmenu="return showmenuNew(event);" />
         <div><asp:Label ID="KoordXY" runat="server" /></div>

@@ -26,6 +26,7 @@ public class ControlPanelTests
             Assert.Matches("type=" + code + "\">[^<]*</a>:</td>\\s*<td class=\"space\"></td>\\s*<td style=\"color:" + colour + "\">" + Regex.Escape(Mln(now)) + "</td>", page);
         }
         Assert.Contains("SumItemization.aspx?date=04.12.2026&amp;baccount=1&amp;bcorr=1&amp;part=1&amp;row=3&amp;cmp=", page);
+        Assert.Equal(12, b.GifWidth("App_Themes/PDA/arrow.gif"));   // по стрелке щелкают
         Assert.Contains("Погода", page);
 
         // новая дата из формы становится текущей датой пользователя

@@ -20,6 +20,8 @@ public class MapTests
         var page = b.Get("FormMaps.aspx");
         Assert.Contains("<span id=\"NameMap\">Примерная область</span>", page);
         Assert.Contains("src=\"images/map/region.png\"", page);
+        Assert.Contains("title=\"Настройки\" onclick=\"MakeSettings_Map(); return false;\" src=\"App_Themes/Desktop/button.gif\"", page);
+        Assert.Equal(24, b.GifWidth("App_Themes/Desktop/button.gif"));
         Assert.Matches("<span id=\"lbDate\">10.12.2026 \\[\\d\\d.\\d\\d.2026 - \\d\\d.\\d\\d.2026\\]</span>", page);
 
         var info = Unicode(Ajax(b, "GetRaionInfo", "[30,30]"));

@@ -88,6 +88,9 @@ public sealed class Browser
 
     public string LastUrl;
 
+    /// <summary>Ширина картинки GIF (заглушки, по которой щелкают)</summary>
+    public int GifWidth(string url) => BitConverter.ToUInt16(Send(HttpMethod.Get, url).Content.ReadAsByteArrayAsync().Result, 6);
+
     /// <summary>Отправить форму страницы page (со скрытыми полями) с данными fields</summary>
     public HttpResponseMessage Post(string url, string page, params (string Name, string Value)[] fields)
     {
