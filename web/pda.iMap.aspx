@@ -4,20 +4,6 @@
     <div id="tiles"></div>
     <script type="text/javascript">
         <asp:Literal ID="literalImages" runat="server" />
-        // Простой просмотр кусков карты: уровень по ширине экрана, щелчок - точка карты сервера
-        (function () {
-            var level = images[0];
-            for (var i = 0; i < images.length; i++) if (images[i][0] <= screen.width) level = images[i];
-            var html = '<div id="imap" style="position:relative;width:' + level[0] + 'px;height:' + level[1] + 'px">';
-            for (var x = 0; x < level[2].length; x++)
-                for (var y = 0; y < level[2][x].length; y++)
-                    html += '<img src="' + level[2][x][y] + '" style="position:absolute;left:' + (x * 250) + 'px;top:' + (y * 250) + 'px;width:250px;height:250px" />';
-            var box = document.getElementById('tiles');
-            box.innerHTML = html + '</div>';
-            box.onclick = function (e) {
-                var r = document.getElementById('imap').getBoundingClientRect(), k = servmapWidth / level[0];
-                document.location = 'pda.Map.aspx?' + Math.round((e.clientX - r.left) * k) + ',' + Math.round((e.clientY - r.top) * k);
-            };
-        })();
     </script>
+    <script type="text/javascript" src="pda.iMap.js"></script>
 </asp:Content>

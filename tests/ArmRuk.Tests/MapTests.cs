@@ -90,6 +90,9 @@ public class MapTests
         var tiles = phone.Get("pda.iMap.aspx");
         Assert.Contains("var servmapWidth=200; var servmapHeight=150;", tiles);
         Assert.Contains("['images/map/level2.pieces/x1y0.jpg','images/map/level2.pieces/x1y1.jpg']", tiles);
+        // просмотр кусков - файл сценария: страница отдает его таким, каким он написан
+        Assert.Contains("<script type=\"text/javascript\" src=\"pda.iMap.js\"></script>", tiles);
+        Assert.Equal(File.ReadAllText(Path.Combine(Site.Root, "web", "pda.iMap.js")), phone.Get("pda.iMap.js"));
         Assert.Equal("/pda.MapMenu.aspx?x=100&y=75", phone.Send(HttpMethod.Get, "pda.Map.aspx?100,75").Headers.Location.ToString());
         phone.SignIn("petrova", "petrova1");
     }
