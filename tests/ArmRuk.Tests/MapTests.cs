@@ -35,9 +35,13 @@ public class MapTests
 
         var menu = Unicode(Ajax(b, "getMenu", "[15119440]"));
         Assert.Contains("YMenu.addItem(1,-1,\"Отчеты района\");", menu);
-        Assert.Contains("YMenu.addItem(2,-1,\"Исполнение бюджета района\",\"alert('Файл не найден!')\");", menu);
+        Assert.Contains("YMenu.addItem(2,-1,\"Исполнение бюджета района\",\"window.open('http://127.0.0.1:8080/TEMP/ReportFromMap/isp_raion.xls')\");", menu);
+        Assert.Contains("Исполнение бюджета: Северный район", b.Get("TEMP/ReportFromMap/isp_raion.xls"));
         Assert.Contains("YMenu.addItem(3,-1,\"План доходов на 2026 год\",\"window.open('http://127.0.0.1:8080/TEMP/ReportFromMap/plan2026.xls')\");", menu);
         Assert.Contains("YMenu.addItem(6,1,\"Сайт администрации\",\"window.open('http://budget.example/adm')\");", menu);
+
+        b.Get("ControlPanel.aspx?date=31.10.2026");   // отчет района сохранен за 31.10: накануне 31.10 его еще нет
+        Assert.Contains("YMenu.addItem(2,-1,\"Исполнение бюджета района\",\"alert('Файл не найден!')\");", Unicode(Ajax(b, "getMenu", "[15119440]")));
 
         b.Send(HttpMethod.Post, "ajaxpro/Allabex.Web.ArmRuk.UserSettings.ashx", new StringContent("[\"10.12.2026\",\"16.11.2026\",\"10.12.2026\",false]", Encoding.UTF8, "text/plain"), "SaveDates");
         Assert.Equal("{\"value\":\"20261116|20261210\"}", Ajax(b, "SetNewPeriod", "[]"));
