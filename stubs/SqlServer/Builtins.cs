@@ -14,6 +14,8 @@ public static class Builtins
         db.CreateFunction<object, object, object>("tsql_add", (a, b) => Out(Add(N(a), N(b))));
         db.CreateFunction<string, object, long, object>("tsql_convert", (type, v, style) =>
             Out(Values.Cast(N(v), new Parser("x " + type).ParseTypeAfterName(), (int)style)));
+        db.CreateFunction<object, long, object>("tsql_decimal_text", (v, scale) =>
+            N(v) == null ? DBNull.Value : System.Convert.ToDecimal(v, CultureInfo.InvariantCulture).ToString("F" + scale, CultureInfo.InvariantCulture));
         db.CreateFunction<object, long, object>("tsql_right", (v, n) =>
         {
             var str = Values.ToText(N(v));

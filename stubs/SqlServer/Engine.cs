@@ -352,8 +352,15 @@ public sealed class Session : IDisposable
             if (c.Default != null) def += " DEFAULT (" + tr.Expr(c.Default) + ")";
             cols.Add(def);
         }
-        string name = ct.Name[^1];
-        Run("CREATE " + (name.StartsWith('#') ? "TEMP " : "") + "TABLE " + Translator.Q(name) + " (" + string.Join(", ", cols) + ")", tr.Params);
+        string name = ct.Name[^1], temp = name.StartsWith('#') ? "TEMP " : "";
+        Run("CREATE " + temp + "TABLE " + Translator.Q(name) + " (" + string.Join(", ", cols) + ")", tr.Params);
+        // десятичное значение хранится с числом знаков своего столбца, как на SQL Server
+        var round = ct.Cols.Where(c => !c.Identity && c.Type.Name is "decimal" or "numeric" or "money" or "smallmoney")
+            .Select(c => Translator.Q(c.Name) + " = round(" + Translator.Q(c.Name) + ", " + (c.Type.Scale >= 0 ? c.Type.Scale : 4) + ")").ToList();
+        if (round.Count > 0)
+            foreach (var ev in new[] { "INSERT", "UPDATE" })
+                Run("CREATE " + temp + "TRIGGER " + Translator.Q(name + "_round_" + ev) + " AFTER " + ev + " ON " + Translator.Q(name) +
+                    " BEGIN UPDATE " + Translator.Q(name) + " SET " + string.Join(", ", round) + " WHERE rowid = NEW.rowid; END");
     }
 
     // ---------------- процедуры ----------------

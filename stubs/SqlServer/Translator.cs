@@ -86,7 +86,12 @@ public sealed class Translator
                     return sb.Append(" END").ToString();
                 }
             case Convert cv:
-                return "tsql_convert('" + cv.Type + "', " + Expr(cv.E) + ", " + (cv.Style == null ? "-1" : Expr(cv.Style)) + ")";
+                {
+                    // десятичное строкой - с числом знаков своего типа
+                    var from = cv.Type.IsString ? TypeOf(cv.E) : null;
+                    string v = from is { Name: "decimal", Scale: >= 0 } ? "tsql_decimal_text(" + Expr(cv.E) + ", " + from.Scale + ")" : Expr(cv.E);
+                    return "tsql_convert('" + cv.Type + "', " + v + ", " + (cv.Style == null ? "-1" : Expr(cv.Style)) + ")";
+                }
             case Call call: return CallSql(call);
         }
         throw new SqlError(102, "Unsupported expression.");
@@ -216,7 +221,14 @@ public sealed class Translator
                         }
                 return null;
             case Case cs: return cs.Whens.Count > 0 ? TypeOf(cs.Whens[0].Then) ?? TypeOf(cs.Else) : null;
-            case SubQuery sq: return sq.Sub.Items.Count == 1 && sq.Sub.Items[0].E is not ColRef ? TypeOf(sq.Sub.Items[0].E) : null;
+            case SubQuery sq when sq.Sub.Items.Count == 1 && sq.Sub.Items[0].E is not ColRef:
+                {
+                    var outer = from;
+                    from = sq.Sub.From;
+                    var t = TypeOf(sq.Sub.Items[0].E);
+                    from = outer;
+                    return t;
+                }
             case Binary b when b.Op is "+" or "-" or "*" or "/" or "%":
                 {
                     var l = TypeOf(b.L); var r = TypeOf(b.R);

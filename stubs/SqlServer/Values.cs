@@ -18,12 +18,12 @@ public static class Values
 
     public static bool TryDate(object v, out DateTime d)
     {
-        d = default;
+        d = new DateTime(1900, 1, 1);   // пустая строка - 1900-01-01, как на SQL Server
         if (v is string s)
-            return DateTime.TryParseExact(s.Trim(), DateFormats, Inv, DateTimeStyles.None, out d);
+            return s.Trim() == "" || DateTime.TryParseExact(s.Trim(), DateFormats, Inv, DateTimeStyles.None, out d);
         if (v is long or double)
         {
-            d = new DateTime(1900, 1, 1).AddDays(System.Convert.ToDouble(v, Inv));
+            d = d.AddDays(System.Convert.ToDouble(v, Inv));
             return true;
         }
         return false;

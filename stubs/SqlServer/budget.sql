@@ -252,6 +252,9 @@ INSERT INTO shabl VALUES ('plat_poruch.xlt', 1, 1, 'ПЛАТЕЖНОЕ ПОРУ�
     ('plat_poruch.xlt', 4, 1, 'Сумма'), ('plat_poruch.xlt', 4, 2, '[SUMMA] руб.'),
     ('inc_notice.xlt', 1, 1, 'УВЕДОМЛЕНИЕ О ПОСТУПЛЕНИИ № [NUMBER]'), ('inc_notice.xlt', 1, 2, 'от [DATE]'),
     ('inc_notice.xlt', 2, 1, 'Плательщик'), ('inc_notice.xlt', 2, 2, '[PAYER], счет [PAYER_ACC]'), ('inc_notice.xlt', 3, 1, 'Сумма'), ('inc_notice.xlt', 3, 2, '[SUMMA] руб.')
+-- Маршрут подписи документов: уровень, пользователь, который на нем подписывает, название подписи
+CREATE TABLE sign_route(doc_code varchar(30), level int, uid int, name varchar(200))
+INSERT INTO sign_route VALUES ('PLAT_PORUCH', 1, 5, 'Первая подпись: руководитель'), ('PLAT_PORUCH', 2, 6, 'Вторая подпись: главный бухгалтер')
 -- Подписи документов
 CREATE TABLE doc_signs(link int identity(1,1) primary key, doc_code varchar(30), doc_link int, sign_date datetime, uid int, subject varchar(200),
     reason varchar(500), signature text, check_sig varchar(4), check_cert varchar(4))
@@ -288,13 +291,19 @@ CREATE PROCEDURE web_sign_DocsSign @cDocCode varchar(30), @cTableLinks varchar(1
     EXEC ('INSERT INTO doc_signs(doc_code, doc_link, sign_date, uid, subject, reason, signature, check_sig, check_cert) SELECT ''' + @cDocCode +
         ''', link, getdate(), user_id(), suser_sname(), ''Подписано в АРМ руководителя'', signature, ''OK'', ''OK'' FROM ' + @cTableLinks)
 GO
--- Сведения о подписях документов из @cTable в таблицу @cInto вызывающего
+-- Сведения о подписях документов из @cTable в таблицу @cInto вызывающего: сделанные подписи (уровень 0 - подписавший
+-- не на маршруте), затем еще не подписанные уровни маршрута со статусом UNKNOWN, без подписавшего (0) и с пустой датой
+-- (1900-01-01): страница заменяет NULL пустой строкой, а это возможно только в текстовых столбцах
 CREATE PROCEDURE Signature_Info @cObjCode varchar(30), @cTable varchar(100), @cInto varchar(100) AS
     EXEC ('INSERT INTO ' + @cInto + ' (id, doc_link, level, date, users, CheckSignature, CheckSignatureStatus, FindCertificate, FindCertificateStatus, [Check], REASON, Subject, SubjectName)
-        SELECT S.link, S.doc_link, 1, S.sign_date, S.uid, S.check_sig, '''', S.check_cert,
+        SELECT S.link, S.doc_link, isnull(R.level, 0), S.sign_date, S.uid, S.check_sig, '''', S.check_cert,
             CASE WHEN S.check_cert = ''OK'' THEN '''' ELSE ''Сертификат недействителен'' END,
             CASE WHEN S.check_sig = ''OK'' AND S.check_cert = ''OK'' THEN ''OK'' ELSE ''FAIL'' END, S.reason, S.subject, S.subject
-        FROM doc_signs S WHERE S.doc_code = ''' + @cObjCode + ''' AND S.doc_link IN (SELECT link FROM ' + @cTable + ') ORDER BY S.sign_date')
+        FROM doc_signs S LEFT JOIN sign_route R ON R.doc_code = S.doc_code AND R.uid = S.uid
+        WHERE S.doc_code = ''' + @cObjCode + ''' AND S.doc_link IN (SELECT link FROM ' + @cTable + ') ORDER BY S.sign_date
+        INSERT INTO ' + @cInto + ' (id, doc_link, level, date, users, CheckSignature, [Check], REASON)
+        SELECT 0, T.link, R.level, convert(datetime, ''''), 0, '''', ''UNKNOWN'', R.name FROM ' + @cTable + ' T JOIN sign_route R ON R.doc_code = ''' + @cObjCode + '''
+        WHERE NOT EXISTS (SELECT * FROM doc_signs S WHERE S.doc_code = R.doc_code AND S.doc_link = T.link AND S.uid = R.uid) ORDER BY R.level')
 GO
 -- Состояние счетов: виды ведомостей, лицевые счета учреждений и администраторов доходов
 CREATE TABLE acc_kinds(link int primary key, name varchar(200))

@@ -29,6 +29,9 @@ public class ControlPanelTests
         Assert.Equal(12, b.GifWidth("App_Themes/PDA/arrow.gif"));   // по стрелке щелкают
         Assert.Contains("Погода", page);
 
+        // пустая дата (на SQL Server - 1900-01-01): нет данных, а дату можно ввести снова
+        page = b.Follow(b.Post("ControlPanel.aspx", page, ("ctl00$Content$WebDateChooser2", ""), ("ctl00$Content$btShow", "Показать")));
+        Assert.Contains("<tr><td>Нет данных</td></tr>", page);
         // новая дата из формы становится текущей датой пользователя
         page = b.Follow(b.Post("ControlPanel.aspx", page, ("ctl00$Content$WebDateChooser2", "20.10.2026"), ("ctl00$Content$btShow", "Показать")));
         Assert.Contains("<tr><td>Нет данных</td></tr>", page);

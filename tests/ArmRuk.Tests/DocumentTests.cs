@@ -54,7 +54,7 @@ public class DocumentTests
     }
 
     [Fact]
-    public void DocViewEDS_ShowsSignatures_AndPostedSignatureJoinsThem()
+    public void DocViewEDS_ShowsSignaturesAndUnsignedRouteLevels_AndPostedSignatureJoinsThem()
     {
         var b = Browser.SignedIn();
         var doc = Db.Query("SELECT TOP 1 link, number FROM pay_docs WHERE part = 1 AND row = 3 AND date = '20261202'").Rows[0];
@@ -65,9 +65,17 @@ public class DocumentTests
         Assert.Contains("src='images/signstatus_UNKNOWN.gif'/></td><td>02.12.2026 11:00:00</td><td>Подпись с истекшим сертификатом</td><td>ivanov</td>", page);
         Assert.Contains("var text0='Платежные поручения №" + doc[1] + " от 02.12.2026", page);
 
+        // документ без подписей показывает маршрут, и его можно подписать
+        var unsigned = Db.Query("SELECT TOP 1 link FROM pay_docs WHERE part = 1 AND row = 3 AND date < '20261201'").Rows[0][0];
+        url = "DocViewEDS.aspx?Serv=localhost&Database=budget&ObjCode=PLAT_PORUCH&Link=" + unsigned;
+        page = b.Get(url);
+        Assert.Contains("src='images/signstatus_UNKNOWN.gif'/></td><td>01.01.1900 0:00:00</td><td>Первая подпись: руководитель</td><td></td>", page);
+        Assert.Contains("var text0='Платежные поручения №", page);
         page = b.Follow(b.Post(url, page, ("ctl00$Content$Sign", "ARMSIGN-0badf00d-99")));
         Assert.Contains("<td>Подписано в АРМ руководителя</td><td>ivanov</td>", page);
-        Assert.Equal("ARMSIGN-0badf00d-99", Db.Query("SELECT signature FROM doc_signs WHERE doc_link = " + doc[0] + " AND reason = 'Подписано в АРМ руководителя'").Rows[0][0]);
+        Assert.Contains("<td>Вторая подпись: главный бухгалтер</td><td></td>", page);
+        Assert.DoesNotContain("Первая подпись", page);
+        Assert.Equal("ARMSIGN-0badf00d-99", Db.Query("SELECT signature FROM doc_signs WHERE doc_link = " + unsigned).Rows[0][0]);
 
         var pda = b.Get("pda." + url);
         Assert.Contains("<td>Подписано в АРМ руководителя</td><td>ivanov</td>", pda);

@@ -26,7 +26,12 @@ public class MapTests
 
         var info = Unicode(Ajax(b, "GetRaionInfo", "[30,30]"));
         Assert.StartsWith("{\"value\":\"Северный район (", info);
-        Assert.Contains("|Доходы: план 820000000, исполнено ", info);
+        // decimal(18,2): хранится и выводится с двумя знаками, как на SQL Server
+        var period = Regex.Match(info, @"\((\d\d)\.(\d\d)\.(\d{4}) - (\d\d)\.(\d\d)\.(\d{4})\)").Groups;
+        var done = Db.Query($"SELECT summa FROM region_exec WHERE corr = 11 AND kind = 0 AND date BETWEEN '{period[3]}{period[2]}{period[1]}' AND '{period[6]}{period[5]}{period[4]}'")
+            .Rows.Cast<System.Data.DataRow>().Select(r => (decimal)r[0]).ToList();
+        Assert.All(done, v => Assert.Equal(Math.Round(v, 2), v));
+        Assert.Contains("|Доходы: план 820000000.00, исполнено " + done.Sum().ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "|", info);
         Assert.Equal("{\"value\":\"NoInfo\"}", Ajax(b, "GetRaionInfo", "[2,2]"));
         Assert.Equal("{\"value\":\"11^0\"}", Ajax(b, "MapsClick", "[30,30]"));
         Assert.Equal("{\"value\":\"1^1\"}", Ajax(b, "MapsClick", "[100,75]"));
