@@ -9,6 +9,8 @@ public sealed class SqlType
     public override string ToString() => Name + (Length >= 0 ? "(" + (Length == int.MaxValue ? "max" : Length.ToString()) + (Scale >= 0 ? "," + Scale : "") + ")" : "");
     public bool IsString => Name is "varchar" or "nvarchar" or "char" or "nchar" or "text" or "ntext" or "sysname" or "xml";
     public bool IsDate => Name is "datetime" or "smalldatetime" or "date" or "datetime2";
+    public bool IsDecimal => Name is "decimal" or "numeric" or "money" or "smallmoney";
+    public int DecimalScale => Scale >= 0 ? Scale : 4;   // знаков после точки, с которыми хранится десятичное
     public static SqlType Of(string name, int len = -1, int scale = -1) => new SqlType { Name = name, Length = len, Scale = scale };
 }
 

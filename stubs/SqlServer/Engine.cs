@@ -338,7 +338,7 @@ public sealed class Session : IDisposable
     // даты - текстом, десятичные - с вещественной привязкой (иначе целое значение делится нацело), строки без учета регистра
     static string SqliteType(SqlType t) =>
         t.IsDate ? "DATETEXT" : t.Name == "uniqueidentifier" ? "GUIDTEXT COLLATE NOCASE" : t.IsString ? t + " COLLATE NOCASE" :
-        t.Name is "decimal" or "numeric" or "money" or "smallmoney" ? "DECREAL(18," + (t.Scale >= 0 ? t.Scale : 4) + ")" : t.ToString();
+        t.IsDecimal ? "DECREAL(18," + t.DecimalScale + ")" : t.ToString();
 
     void ExecCreateTable(CreateTable ct, Scope scope)
     {
@@ -355,8 +355,8 @@ public sealed class Session : IDisposable
         string name = ct.Name[^1], temp = name.StartsWith('#') ? "TEMP " : "";
         Run("CREATE " + temp + "TABLE " + Translator.Q(name) + " (" + string.Join(", ", cols) + ")", tr.Params);
         // десятичное значение хранится с числом знаков своего столбца, как на SQL Server
-        var round = ct.Cols.Where(c => !c.Identity && c.Type.Name is "decimal" or "numeric" or "money" or "smallmoney")
-            .Select(c => Translator.Q(c.Name) + " = round(" + Translator.Q(c.Name) + ", " + (c.Type.Scale >= 0 ? c.Type.Scale : 4) + ")").ToList();
+        var round = ct.Cols.Where(c => !c.Identity && c.Type.IsDecimal)
+            .Select(c => Translator.Q(c.Name) + " = round(" + Translator.Q(c.Name) + ", " + c.Type.DecimalScale + ")").ToList();
         if (round.Count > 0)
             foreach (var ev in new[] { "INSERT", "UPDATE" })
                 Run("CREATE " + temp + "TRIGGER " + Translator.Q(name + "_round_" + ev) + " AFTER " + ev + " ON " + Translator.Q(name) +

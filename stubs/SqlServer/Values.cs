@@ -91,7 +91,7 @@ public static class Values
             case "decimal": case "numeric": case "money": case "smallmoney":
                 {
                     double d = (double)ToNumber(v, false, type.Name);
-                    return Math.Round(d, type.Scale >= 0 ? type.Scale : 4, MidpointRounding.AwayFromZero);
+                    return Math.Round(d, type.DecimalScale, MidpointRounding.AwayFromZero);
                 }
             case "float": case "real": return ToNumber(v, false, type.Name);
             case "datetime": case "smalldatetime": case "date": case "datetime2":
