@@ -104,10 +104,10 @@ namespace Allabex.Web.ArmRuk
 			}
 			//проверка base
 			string sqlCheckBase = String.Format("select name from object_var where link='{0}'", vLink.ToString());
-			connParam = bs.Split(new char[]{'.'});
+			connParam = SqlCommon.SplitBase(bs);
 
 
-			DataSet dsCheck = SqlCommon.ExecuteDataSet(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer,connParam[0]).Replace(Base.Vars.User.DataBase,connParam[1]), sqlCheckBase);
+			DataSet dsCheck = SqlCommon.ExecuteDataSet(SqlCommon.BaseConnectionString(connParam), sqlCheckBase);
 			if (dsCheck.Tables.Count == 0 || dsCheck.Tables[0].Rows.Count == 0)
 			{
 				Logger.Warn("Передан link, которого не существует.");
@@ -119,7 +119,7 @@ namespace Allabex.Web.ArmRuk
 
             string Date=CustomDateTime.ConvertToYMD(rDate);
             string sql = String.Format("execute m_exec_squery_var {0},'','', '@dDate=''{1}'''", vLink.ToString(), Date);
-            DataSet ds = SqlCommon.ExecuteDataSet(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, connParam[0]).Replace(Base.Vars.User.DataBase, connParam[1]), sql);
+            DataSet ds = SqlCommon.ExecuteDataSet(SqlCommon.BaseConnectionString(connParam), sql);
 
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
             {
@@ -266,10 +266,7 @@ namespace Allabex.Web.ArmRuk
     {
       SqlConnection conn = SqlCommon.NewSqlConnection(connParam);
       string report_link = SqlCommon.GetScalar(string.Format("select link_self from object_var where link={0}", link),
-                                          Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer,
-                                                                             connParam[0]).Replace(
-                                                                                 Base.Vars.User.DataBase,
-                                                                                 connParam[1]));
+                                          SqlCommon.BaseConnectionString(connParam));
 
       string sReportFileOut = null;//Имя файла
       Repmaker rep = new Repmaker();

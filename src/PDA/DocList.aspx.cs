@@ -65,16 +65,16 @@ namespace Allabex.Web.ArmRuk
             {
                 // Ищем код объекта в другом сервере
                 string sql = string.Format("select code from s_objects where link='{0}'", SqlQuote(links[l]));
-                string[] cb = an_bases[l].Split(new char[] { '.' });
-                string code = SqlCommon.GetScalar(sql, Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, cb[0]).Replace(Base.Vars.User.DataBase, cb[1]));
+                string[] cb = SqlCommon.SplitBase(an_bases[l]);
+                string code = SqlCommon.GetScalar(sql, SqlCommon.BaseConnectionString(cb));
 
                 //Ищем имя объекта
                 sql = string.Format("select name from s_objects where link='{0}'", SqlQuote(links[l]));
-                string name = SqlCommon.GetScalar(sql, Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, cb[0]).Replace(Base.Vars.User.DataBase, cb[1]));
+                string name = SqlCommon.GetScalar(sql, SqlCommon.BaseConnectionString(cb));
 
                 //Обобщенный список объектов
                 sql = string.Format("exec dbo.[LIST] @cObjCode='{0}'", SqlQuote(code));
-                DataTable tb = SqlCommon.ExecuteDataTable(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, cb[0]).Replace(Base.Vars.User.DataBase, cb[1]), sql);
+                DataTable tb = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(cb), sql);
 
                 // Ищем какие колонки отображать, их порядок и т.д.
                 sql = string.Format("select * from armDocFields where docCode='{0}'", SqlQuote(code));
@@ -82,7 +82,7 @@ namespace Allabex.Web.ArmRuk
 
                 // Ищем все колонки
                 sql = string.Format("exec GET_OBJECT_FIELDS @cObj = '{0}'", SqlQuote(code));
-                DataSet ds = SqlCommon.ExecuteDataSet(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, cb[0]).Replace(Base.Vars.User.DataBase, cb[1]), sql);
+                DataSet ds = SqlCommon.ExecuteDataSet(SqlCommon.BaseConnectionString(cb), sql);
                 // Строим заголовок таблицы
                 string table = string.Format("<br/><p align='center'><b>{0}</b></p><br><table id='rounded-corner' align='center' cellspacing=\"0\"><tr>",name);
                 int start = 0;

@@ -189,11 +189,16 @@ public sealed class Session : IDisposable
     // ---------------- выполнение пакета ----------------
 
     /// <summary>Выполнить пакет; наборы результатов складываются в results (и при ошибке тоже)</summary>
-    public void ExecuteBatch(string sql, List<ResultSet> results)
+    public void ExecuteBatch(string sql, List<ResultSet> results, string paramDecl = null, List<(string Name, object Value)> pars = null)
     {
         sink = results;
         var stmts = new Parser(sql).ParseBatch();
         var scope = new Scope();
+        // параметры sp_executesql: объявление "@p тип, ..." и значения
+        if (!string.IsNullOrWhiteSpace(paramDecl))
+            foreach (var st in new Parser("DECLARE " + paramDecl).ParseBatch()) Exec(st, scope);
+        foreach (var (name, value) in pars ?? new())
+            Assign(scope, name, value);
         foreach (var st in stmts)
         {
             Exec(st, scope);

@@ -1,5 +1,5 @@
 // Протокол TDS 7.4 (MS-TDS) в той мере, в какой им пользуется System.Data.SqlClient:
-// PRELOGIN (без TLS), LOGIN7, SQL-пакеты; ответы COLMETADATA/ROW/DONE/ERROR.
+// PRELOGIN (без TLS), LOGIN7, SQL-пакеты, RPC sp_executesql (запросы с параметрами); ответы COLMETADATA/ROW/DONE/ERROR.
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net.Sockets;
@@ -29,6 +29,7 @@ public sealed class TdsConnection
                     case 0x12: PreLogin(); break;
                     case 0x10: if (!Login(data)) return; break;
                     case 0x01: Batch(data); break;
+                    case 0x03: Rpc(data); break;
                     case 0x06: Send(Done(0x0020, 0)); break;
                     default: Send(Error(new SqlError(50000, $"Unsupported TDS packet type {type}."), 20), Done(0x0002, 0)); break;
                 }
@@ -166,10 +167,85 @@ public sealed class TdsConnection
     {
         int headers = d.Length >= 4 ? BinaryPrimitives.ReadInt32LittleEndian(d) : 0;
         if (headers < 4 || headers > d.Length) headers = 0;
-        string sql = Encoding.Unicode.GetString(d, headers, d.Length - headers);
+        Execute(Encoding.Unicode.GetString(d, headers, d.Length - headers), null, null);
+    }
+
+    /// <summary>RPC: sp_executesql (ProcID 10) с текстом, объявлением параметров и их значениями</summary>
+    void Rpc(byte[] d)
+    {
+        int p = BinaryPrimitives.ReadInt32LittleEndian(d);
+        ushort nameLen = BinaryPrimitives.ReadUInt16LittleEndian(d.AsSpan(p));
+        if (nameLen != 0xFFFF || BinaryPrimitives.ReadUInt16LittleEndian(d.AsSpan(p + 2)) != 10)
+        {
+            Send(Error(new SqlError(50000, "Only sp_executesql RPC is supported."), 16), Done(0x0002, 0));
+            return;
+        }
+        p += 6;   // ProcID и OptionFlags
+        var pars = new List<(string, object)>();
+        while (p < d.Length)
+        {
+            string name = Encoding.Unicode.GetString(d, p + 1, d[p] * 2);
+            p += 1 + d[p] * 2 + 1;   // имя и StatusFlags
+            pars.Add((name, ParamValue(d, ref p)));
+        }
+        Execute((string)pars[0].Item2, pars.Count > 1 ? (string)pars[1].Item2 : null, pars.Skip(2).ToList());
+    }
+
+    /// <summary>TYPE_INFO и значение параметра RPC</summary>
+    static object ParamValue(byte[] d, ref int p)
+    {
+        byte type = d[p++];
+        switch (type)
+        {
+            case 0xE7: case 0xA7: case 0xEF: case 0xAF:   // (n)varchar, (n)char
+                {
+                    int max = BinaryPrimitives.ReadUInt16LittleEndian(d.AsSpan(p));
+                    p += 2 + 5;
+                    var enc = type is 0xE7 or 0xEF ? Encoding.Unicode : Encoding.Latin1;
+                    if (max == 0xFFFF)   // PLP: общая длина, затем куски
+                    {
+                        long total = BinaryPrimitives.ReadInt64LittleEndian(d.AsSpan(p));
+                        p += 8;
+                        if (total == -1) return null;
+                        var ms = new MemoryStream();
+                        for (int n; (n = BinaryPrimitives.ReadInt32LittleEndian(d.AsSpan(p))) != 0; p += n) { p += 4; ms.Write(d, p, n); }
+                        p += 4;
+                        return enc.GetString(ms.ToArray());
+                    }
+                    int len = BinaryPrimitives.ReadUInt16LittleEndian(d.AsSpan(p));
+                    p += 2;
+                    if (len == 0xFFFF) return null;
+                    p += len;
+                    return enc.GetString(d, p - len, len);
+                }
+            case 0x26: case 0x68: case 0x6D: case 0x6F:   // intN, bitN, floatN, datetimeN
+                {
+                    int len = d[p + 1];
+                    p += 2 + len;
+                    var v = d.AsSpan(p - len, len);
+                    if (len == 0) return null;
+                    if (type == 0x6D) return len == 8 ? BinaryPrimitives.ReadDoubleLittleEndian(v) : BinaryPrimitives.ReadSingleLittleEndian(v);
+                    if (type == 0x6F)
+                        return Values.DateText(new DateTime(1900, 1, 1).AddDays(BinaryPrimitives.ReadInt32LittleEndian(v)).AddMilliseconds(Math.Round(BinaryPrimitives.ReadUInt32LittleEndian(v.Slice(4)) / 0.3)));
+                    return len switch { 1 => (long)v[0], 2 => BinaryPrimitives.ReadInt16LittleEndian(v), 4 => BinaryPrimitives.ReadInt32LittleEndian(v), _ => BinaryPrimitives.ReadInt64LittleEndian(v) };
+                }
+            case 0x6A: case 0x6C:   // decimalN
+                {
+                    int scale = d[p + 2], len = d[p + 3];
+                    p += 4 + len;
+                    if (len == 0) return null;
+                    var m = (double)new System.Numerics.BigInteger(d.AsSpan(p - len + 1, len - 1), isUnsigned: true) / Math.Pow(10, scale);
+                    return d[p - len] == 0 ? -m : m;
+                }
+        }
+        throw new SqlError(50000, $"Unsupported RPC parameter type 0x{type:X2}.");
+    }
+
+    void Execute(string sql, string paramDecl, List<(string, object)> pars)
+    {
         var results = new List<ResultSet>();
         SqlError error = null;
-        try { session.ExecuteBatch(sql, results); }
+        try { session.ExecuteBatch(sql, results, paramDecl, pars); }
         catch (SqlError e) { error = e; }
         catch (Exception e) { error = new SqlError(50000, e.Message); }
         var parts = new List<byte[]>();

@@ -21,7 +21,7 @@ namespace Allabex.Web.ArmRuk
             string Database = Request.Params["Database"];
 
             string sql = string.Format("select link from s_objects where code='{0}'", ObjCode.Replace("'", "''"));
-            string LinkDoc = SqlCommon.GetScalar(sql, Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, Serv).Replace(Base.Vars.User.DataBase, Database));
+            string LinkDoc = SqlCommon.GetScalar(sql, SqlCommon.BaseConnectionString(new string[] { Serv, Database }));
 
             Text0.Text = string.Format(
 @"function viewsign(){{top.location='{0}{5}DocViewEDS.aspx?Serv={1}&Database={2}&ObjCode={3}&Link={4}';}}

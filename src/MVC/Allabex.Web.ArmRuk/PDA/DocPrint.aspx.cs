@@ -57,7 +57,7 @@ namespace Allabex.Web.ArmRuk
             int link = Convert.ToInt32(Request.QueryString["link"]);
             string docCode = Request.QueryString["docCode"];
             string anotherBases = Request.QueryString["base"];
-            connParam = anotherBases.Split(new char[] { '.' });
+            connParam = SqlCommon.SplitBase(anotherBases);
             anotherServer = connParam[0];
             anotherBase = connParam[1];
             DataSet dsInfoDocForDKP=null;

@@ -48,12 +48,13 @@ namespace Allabex.Web.ArmRuk.Blocks
                 {
                     if (!string.IsNullOrEmpty(Sections[k]))
                     {
-                        string[] Arr = BaseDB[k].Split('.');
-                        dsReportCatalogs = SqlCommon.ExecuteDataTable(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, Arr[0]).Replace(Base.Vars.User.DataBase, Arr[1]), string.Format("select link,name,'{0}' as base from gate where link in (select child_id from t_gate where parent_id=(select link from gate	where code='{1}')) and object is null", BaseDB[k], Sections[k].Replace("'", "''")));
-                        foreach (DataRow EachRowReportCatalogs in dsReportCatalogs.Rows)
-                        {
-                            MainTable.Rows.Add(EachRowReportCatalogs.ItemArray);
-                        }
+                        string[] Arr = SqlCommon.SplitBase(BaseDB[k]);
+                        dsReportCatalogs = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(Arr), string.Format("select link,name,'{0}' as base from gate where link in (select child_id from t_gate where parent_id=(select link from gate	where code='{1}')) and object is null", BaseDB[k], Sections[k].Replace("'", "''")));
+                        if (dsReportCatalogs != null)
+                            foreach (DataRow EachRowReportCatalogs in dsReportCatalogs.Rows)
+                            {
+                                MainTable.Rows.Add(EachRowReportCatalogs.ItemArray);
+                            }
                     }                   
                 }
 

@@ -909,7 +909,35 @@ namespace Allabex.Web.ArmRuk
         /// <returns>Соединение</returns>
         internal static SqlConnection NewSqlConnection(string[] connParam)
         {
-            return NewSqlConnection(Vars.ConnectionString.Replace(Vars.User.SqlServer, connParam[0]).Replace(Vars.User.DataBase, connParam[1]));
+            return NewSqlConnection(BaseConnectionString(connParam));
+        }
+
+        /// <summary>
+        /// Строка подключения к базе АРМ: базе пользователя или одной из BksBase
+        /// </summary>
+        /// <param name="connParam">Сервер и база</param>
+        /// <returns>Строка подключения</returns>
+        public static string BaseConnectionString(string[] connParam)
+        {
+            string name = string.Join(".", connParam);
+            bool known = connParam.Length == 2 && string.Compare(name, Vars.User.SqlServer + "." + Vars.User.DataBase, true) == 0;
+            foreach (string b in (Vars.BksBase ?? "").Split(','))
+                known |= connParam.Length == 2 && string.Compare(name, b.Trim(), true) == 0;
+            if (!known)
+                throw new Exception("База " + name + " не входит в список баз АРМ");
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(Vars.ConnectionString);
+            builder.DataSource = connParam[0];
+            builder.InitialCatalog = connParam[1];
+            return builder.ConnectionString;
+        }
+
+        /// <summary>
+        /// Сервер и база из строки "сервер.база" (в имени сервера могут быть точки)
+        /// </summary>
+        public static string[] SplitBase(string serverBase)
+        {
+            int k = serverBase.LastIndexOf('.');
+            return k < 0 ? new string[] { serverBase } : new string[] { serverBase.Substring(0, k), serverBase.Substring(k + 1) };
         }
 
 

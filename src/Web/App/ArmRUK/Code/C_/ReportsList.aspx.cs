@@ -58,13 +58,13 @@ namespace Allabex.Web.ArmRuk
             ", parentId, baseLiteral);
 
 
-                string[] b = bases[i].Split(new char[] { '.' });
+                string[] b = SqlCommon.SplitBase(bases[i]);
 
-                DataTable dt = SqlCommon.ExecuteDataTable(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, b[0]).Replace(Base.Vars.User.DataBase, b[1])
+                DataTable dt = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(b)
                     , sql);
 
                 sql = string.Format("select link,name,'{1}' as base, 1 as type from s_objects where link in(select object from gate where link in(select child_id from t_gate where parent_id={0}) and node_type='NODE_DOC_ARM')", parentId, baseLiteral);
-                DataTable dt2 = SqlCommon.ExecuteDataTable(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, b[0]).Replace(Base.Vars.User.DataBase, b[1]), sql);
+                DataTable dt2 = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(b), sql);
                 foreach (DataRow r in dt2.Rows)
                 {
                     dt.Rows.Add(r.ItemArray);

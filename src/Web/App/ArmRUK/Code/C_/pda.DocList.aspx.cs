@@ -55,18 +55,18 @@ namespace Allabex.Web.ArmRuk
             for (int i = 0; i < links.Length; i++)
             {
                 string sql = string.Format(@"select code from s_objects where link='{0}'", links[i].Replace("'", "''"));
-                string[] b = bases[i].Split(new char[] { '.' });
-                string code = SqlCommon.GetScalar(sql, Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, b[0]).Replace(Base.Vars.User.DataBase, b[1]));
+                string[] b = SqlCommon.SplitBase(bases[i]);
+                string code = SqlCommon.GetScalar(sql, SqlCommon.BaseConnectionString(b));
                 sql = string.Format(@"select name from s_objects where link='{0}'", links[i].Replace("'", "''"));
-                string name = SqlCommon.GetScalar(sql, Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, b[0]).Replace(Base.Vars.User.DataBase, b[1]));
+                string name = SqlCommon.GetScalar(sql, SqlCommon.BaseConnectionString(b));
                 sql = string.Format(@"exec dbo.[LIST] @cObjCode='{0}'", code);
-                DataTable dt = SqlCommon.ExecuteDataTable(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, b[0]).Replace(Base.Vars.User.DataBase, b[1]), sql);
+                DataTable dt = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(b), sql);
                 sql = string.Format("select * from armDocFields where docCode='{0}'", code);
                 DataTable dtMustFields = SqlCommon.ExecuteDataTable(sql);
 
                 // получаем настройки видимости столбцов
                 sql = string.Format(@"exec GET_OBJECT_FIELDS @cObj = '{0}'", code);
-                DataSet dtVisibleData = SqlCommon.ExecuteDataSet(Base.Vars.ConnectionString.Replace(Base.Vars.User.SqlServer, b[0]).Replace(Base.Vars.User.DataBase, b[1]), sql);
+                DataSet dtVisibleData = SqlCommon.ExecuteDataSet(SqlCommon.BaseConnectionString(b), sql);
 
                 string ol = string.Format("<br/><p align='center'><b>{0}</b></p><br><table id='rounded-corner' align='center' cellspacing=\"0\"><tr>", name);
 
