@@ -35,6 +35,12 @@ namespace Allabex.Web.ArmRuk
 			return string.Format("{0}/{1}", cachePath, cacheKey);
 		}
 
+		// ключ в объекте Cache: у каждого сеанса свой, как и папка файлов
+		private static string SessionKey(string cacheKey)
+		{
+			return HttpContext.Current.Session.SessionID + "_" + cacheKey;
+		}
+
 		#endregion
 
 		//Установить объект в Cache
@@ -53,7 +59,7 @@ namespace Allabex.Web.ArmRuk
 					break;
 				case 2:
 					// Используем совместно объект Cache и файл
-					HttpContext.Current.Cache[cacheKey] = obj;
+					HttpContext.Current.Cache[SessionKey(cacheKey)] = obj;
 					SerializeObjectToFile(cacheKey, obj);
 					break;
 				case 3:
@@ -77,13 +83,13 @@ namespace Allabex.Web.ArmRuk
 						HttpContext.Current.Session[cacheKey] =  DeserializedObjectFromFile(cacheKey);
 					return HttpContext.Current.Session[cacheKey];
 				case 2:
-					if(HttpContext.Current.Cache[cacheKey]==null)
+					if(HttpContext.Current.Cache[SessionKey(cacheKey)]==null)
 					{
 						object cached = DeserializedObjectFromFile(cacheKey);
 						if (cached != null)
-							HttpContext.Current.Cache[cacheKey] = cached;
+							HttpContext.Current.Cache[SessionKey(cacheKey)] = cached;
 					}
-					return HttpContext.Current.Cache[cacheKey];
+					return HttpContext.Current.Cache[SessionKey(cacheKey)];
 				case 3:
 					return DeserializedObjectFromFile(cacheKey);
 				default:

@@ -20,7 +20,7 @@ namespace Allabex.Web.ArmRuk
                 if (data[i] != null)
                 if ((data[i].GetType() == typeof(System.Data.DataTable)) || (data[i].GetType() == typeof(System.Data.DataSet)))
                 {
-                    string key = string.Format("{0}_{1}", name, DateTime.Now.Ticks);
+                    string key = string.Format("{0}_{1}", name, Guid.NewGuid().ToString("N"));
                     SerializerData.SerializeData(key, data[i]);
                     info.AddValue(name, key);
                     continue;

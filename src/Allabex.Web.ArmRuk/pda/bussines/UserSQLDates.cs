@@ -11,16 +11,17 @@ namespace Allabex.Web.ArmRuk
 		String m_end;
 		String m_listShowPeriod;
 		String m_changeDateEveryDay;
+		DateTime m_day = DateTime.Today;
 
-		static UserSqlDates dates;
-		
 		#region Instance
+		// даты у каждого пользователя (сеанса) свои; с новым днем читаются и пересчитываются заново
 		public static UserSqlDates Instance
 		{
 			get
 			{
-				if (dates == null)
-					dates = new UserSqlDates();
+				UserSqlDates dates = HttpContext.Current.Session["UserSqlDates"] as UserSqlDates;
+				if (dates == null || dates.m_day != DateTime.Today)
+					HttpContext.Current.Session["UserSqlDates"] = dates = new UserSqlDates();
 				return dates;
 			}
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Collections.Generic;
 using Allabex.Core.Repmaker.Compiler;
 using Microsoft.ApplicationBlocks.Data;
 using Allabex.Core.Functions;
@@ -44,12 +45,17 @@ namespace Allabex.Web.ArmRuk
         #region Back
         public static void clearOVR(SqlConnection sc, string link)
         {
-            SqlCommon.ExecuteNonQuery(sc, string.Format("delete from object_var_records where link_up={0}", link));
+            SqlCommand cmd = new SqlCommand("delete from object_var_records where link_up=@link");
+            cmd.Parameters.AddWithValue("@link", link);
+            SqlCommon.ExecuteSQLCommand(sc, cmd);
         }
 
         public static void addOVR(SqlConnection sc, string link, string rec)
         {
-            SqlCommon.ExecuteNonQuery(sc, string.Format("insert into object_var_records (LINK_UP,RECORD) values ({0},{1})", link, rec));
+            SqlCommand cmd = new SqlCommand("insert into object_var_records (LINK_UP,RECORD) values (@link,@rec)");
+            cmd.Parameters.AddWithValue("@link", link);
+            cmd.Parameters.AddWithValue("@rec", rec);
+            SqlCommon.ExecuteSQLCommand(sc, cmd);
         }
         #endregion
 
@@ -63,11 +69,11 @@ namespace Allabex.Web.ArmRuk
         public static string replaceCsIS(string source, string oldVal, string newVal)
         {
             string result = source;
-            int pos = result.ToUpper().IndexOf(oldVal.ToUpper());
+            int pos = oldVal.Length == 0 ? -1 : result.ToUpper().IndexOf(oldVal.ToUpper());
             while (pos > -1)
             {
                 result = result.Substring(0, pos) + newVal + result.Substring(pos + oldVal.Length);
-                pos = result.ToUpper().IndexOf(oldVal.ToUpper());
+                pos = result.ToUpper().IndexOf(oldVal.ToUpper(), pos + newVal.Length);
             }
             return result;
         }
@@ -86,7 +92,9 @@ namespace Allabex.Web.ArmRuk
         /// </summary>
         public static DataTable getRepNastr(string docCode, SqlConnection sc)
         {
-            DataSet ds = SqlCommon.ExecuteDataSet(sc,"exec m_get_print_nastr @cObj=" + docCode);
+            SqlCommand cmd = new SqlCommand("exec m_get_print_nastr @cObj=@cObj");
+            cmd.Parameters.AddWithValue("@cObj", docCode);
+            DataSet ds = SqlCommon.ExecuteDataSet(sc, cmd);
             return ds.Tables[0];
         }
 
@@ -174,10 +182,12 @@ namespace Allabex.Web.ArmRuk
             string tt = "#table";
             string inserts = "";
             int i = 0;
+            List<SqlParameter> pars = new List<SqlParameter>();
             foreach (string p in print.Split(','))
             {
                 i++;
-                inserts += string.Format("INSERT INTO {0} (link,REC_ORDER) VALUES({1},{2})\r\n", tt, p, i);
+                inserts += string.Format("INSERT INTO {0} (link,REC_ORDER) VALUES(@link{1},{1})\r\n", tt, i);
+                pars.Add(new SqlParameter("@link" + i, p));
             }
 
             cSQL = cSQL.Replace("[m.TempTable]", tt);
@@ -198,7 +208,7 @@ namespace Allabex.Web.ArmRuk
                 string.Format("\r\n DROP TABLE {0}", tt);
 
             cSQL = cSQL.Replace("\"", "''");
-            ds = SqlCommon.GetDS(cSQL, sc);
+            ds = SqlCommon.GetDS(cSQL, sc, pars.ToArray());
             if (ds != null)
             {
                 foreach (DataTable dt in ds.Tables)
@@ -222,10 +232,12 @@ namespace Allabex.Web.ArmRuk
             string rid = Guid.NewGuid().ToString();
             string inserts = "";
             int i = 0;
+            List<SqlParameter> pars = new List<SqlParameter>();
             foreach (string p in print.Split(','))
             {
                 i++;
-                inserts += string.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',{1})\r\n", rid, p);
+                inserts += string.Format("INSERT INTO sys_link (RID,link) VALUES('{0}',@link{1})\r\n", rid, i);
+                pars.Add(new SqlParameter("@link" + i, p));
             }
 
             cSQL = string.Format("Declare @RID uniqueidentifier\r\n" +
@@ -234,7 +246,7 @@ namespace Allabex.Web.ArmRuk
                 " set @ObjCode='{1}'\r\n", rid, doc_code == null ? null : doc_code.Replace("'", "''")) + inserts + cSQL;
 
             cSQL = cSQL.Replace("\"", "''");
-            ds = SqlCommon.GetDS(cSQL, sc);
+            ds = SqlCommon.GetDS(cSQL, sc, pars.ToArray());
             if (ds != null)
             {
                 foreach (DataTable dt in ds.Tables)

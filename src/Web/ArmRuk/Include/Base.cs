@@ -37,7 +37,7 @@ namespace Allabex.Web.ArmRuk
             }
         }
 
-        public static Hashtable Trash = new System.Collections.Hashtable();
+        public static Hashtable Trash = Hashtable.Synchronized(new System.Collections.Hashtable());
 
         public static string GetAppSetting(string Key)
 		{

@@ -10,16 +10,19 @@ namespace Allabex.Web.ArmRuk
         {
             if (Base.Vars.ControlPanelType == 0)
             {
-                string Cmd = string.Format(@"
+                SqlCommand Cmd = new SqlCommand(@"
                         Declare @cWhere varchar(200)
                         Declare @dDateBegin datetime
                         Declare @dDateEnd datetime
 
-                        set @dDateBegin = convert(datetime,'{0}')
-                        set @dDateEnd = convert(datetime,'{1}')
+                        set @dDateBegin = convert(datetime,@cBegin)
+                        set @dDateEnd = convert(datetime,@cEnd)
                         
-                        select @cWhere = ' ((exists (select * from dbo.s_account bbb where bbb.link=r1.baccount and bbb.account=''{2}'')) OR ''{2}''='''') AND R1.DATE between ''' + convert(varchar, @dDateBegin, 112) + ''' AND ''' + convert(varchar, @dDateEnd, 112) + ''''
-                        exec D0512884_SELECT @cWhere_Add = @cWhere", UserSqlDates.Instance.Begin, UserSqlDates.Instance.Current, Base.Vars.MainAcc);
+                        select @cWhere = ' ((exists (select * from dbo.s_account bbb where bbb.link=r1.baccount and bbb.account=''' + replace(@cAcc,'''','''''') + ''')) OR ''' + replace(@cAcc,'''','''''') + '''='''') AND R1.DATE between ''' + convert(varchar, @dDateBegin, 112) + ''' AND ''' + convert(varchar, @dDateEnd, 112) + ''''
+                        exec D0512884_SELECT @cWhere_Add = @cWhere");
+                Cmd.Parameters.AddWithValue("@cBegin", UserSqlDates.Instance.Begin);
+                Cmd.Parameters.AddWithValue("@cEnd", UserSqlDates.Instance.Current);
+                Cmd.Parameters.AddWithValue("@cAcc", Base.Vars.MainAcc);
                 return SqlCommon.ExecuteDataSet(Cmd);
             }
 
@@ -73,6 +76,8 @@ namespace Allabex.Web.ArmRuk
                 Doc2 = GetDocument((Int32)DocRows[1]["link"]);
             else
                 Doc2 = Doc1;
+            if (Doc1 == null || Doc2 == null)
+                return null;
 
             DataTable result = new DataTable();
             result.Columns.Add("date");

@@ -86,6 +86,15 @@ namespace Allabex.Web.ArmRuk
 
                 return string.Format("{0}.{1}.{2}", day, month, year);
             }
+            else if (df == DF.DMY)
+            {
+                if (date.Length != 8)
+                {
+                    return "";
+                }
+
+                return string.Format("{0}.{1}.{2}", date.Substring(0, 2), date.Substring(2, 2), date.Substring(4, 4));
+            }
             else if (df == DF.YMDP)
             {
                 if (date.Length != 10 || date.IndexOf('.') != 4 || date.LastIndexOf('.') != 7)
@@ -119,7 +128,7 @@ namespace Allabex.Web.ArmRuk
         /// <returns></returns>
         public static string ConvertToDMYP(DateTime dt)
         {
-            return string.Format("{0}.{1}.{2}", dt.Day, dt.Month, dt.Year);
+            return string.Format("{0:00}.{1:00}.{2}", dt.Day, dt.Month, dt.Year);
         }
         #endregion
 
@@ -173,6 +182,15 @@ namespace Allabex.Web.ArmRuk
                 string year = date.Length == 10 ? date.Substring(6, 4) : "20" + date.Substring(6, 2);
 
                 return string.Format("{0}{1}{2}", year, month, day);
+            }
+            else if (df == DF.YMDP)
+            {
+                if (date.Length != 10 || date.IndexOf('.') != 4 || date.LastIndexOf('.') != 7)
+                {
+                    return "";
+                }
+
+                return date.Replace(".", "");
             }
             else
             {

@@ -498,6 +498,20 @@ namespace Allabex.Web.ArmRuk
         }
 
         /// <summary>
+        /// Выполнить запрос с параметрами, возвращающий результат выборки
+        /// </summary>
+        /// <param name="connectionString">Строка соединения</param>
+        /// <param name="sqlCommand">Запрос</param>
+        /// <returns>Результирующая таблица</returns>
+        public static DataSet ExecuteDataSet(string connectionString, SqlCommand sqlCommand)
+        {
+            using (SqlConnection sqlConnection = NewSqlConnection(connectionString))
+            {
+                return ExecuteDataSet(sqlConnection, sqlCommand);
+            }
+        }
+
+        /// <summary>
         /// Выполнить запрос, возвращающий результат выборки
         /// </summary>
         /// <param name="sqlConnection">Соединение</param>
@@ -755,6 +769,10 @@ namespace Allabex.Web.ArmRuk
                 CorrectSqlExceptionHelpLink(ex);
                 throw ex;
             }
+            finally
+            {
+                sqlDataReader.Close();
+            }
         }
 
 
@@ -831,7 +849,7 @@ namespace Allabex.Web.ArmRuk
         /// <param name="strComm"></param>
         /// <param name="sc"></param>
         /// <returns></returns>
-        public static DataSet GetDS(string strComm, SqlConnection sc)
+        public static DataSet GetDS(string strComm, SqlConnection sc, params SqlParameter[] pars)
         {
             DataSet ds = new DataSet();
             try
@@ -843,6 +861,7 @@ namespace Allabex.Web.ArmRuk
 
                 mySqlDataAdapter.AcceptChangesDuringFill = false;
                 mySqlDataAdapter.SelectCommand.CommandTimeout = 1000000;
+                mySqlDataAdapter.SelectCommand.Parameters.AddRange(pars);
     
                 mySqlDataAdapter.Fill(ds);          
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
 using System.Web.Security;
@@ -59,14 +60,15 @@ namespace Allabex.Web.ArmRuk
                 string code = SqlCommon.GetScalar(sql, SqlCommon.BaseConnectionString(b));
                 sql = string.Format(@"select name from s_objects where link='{0}'", links[i].Replace("'", "''"));
                 string name = SqlCommon.GetScalar(sql, SqlCommon.BaseConnectionString(b));
-                sql = string.Format(@"exec dbo.[LIST] @cObjCode='{0}'", code);
-                DataTable dt = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(b), sql);
-                sql = string.Format("select * from armDocFields where docCode='{0}'", code);
-                DataTable dtMustFields = SqlCommon.ExecuteDataTable(sql);
+                SqlCommand cmd = new SqlCommand(@"exec dbo.[LIST] @cObjCode=@code");
+                cmd.Parameters.AddWithValue("@code", code);
+                DataTable dt = SqlCommon.ExecuteDataSet(SqlCommon.BaseConnectionString(b), cmd).Tables[0];
+                cmd.CommandText = "select * from armDocFields where docCode=@code";
+                DataTable dtMustFields = SqlCommon.ExecuteDataSet(cmd).Tables[0];
 
                 // получаем настройки видимости столбцов
-                sql = string.Format(@"exec GET_OBJECT_FIELDS @cObj = '{0}'", code);
-                DataSet dtVisibleData = SqlCommon.ExecuteDataSet(SqlCommon.BaseConnectionString(b), sql);
+                cmd.CommandText = @"exec GET_OBJECT_FIELDS @cObj = @code";
+                DataSet dtVisibleData = SqlCommon.ExecuteDataSet(SqlCommon.BaseConnectionString(b), cmd);
 
                 string ol = string.Format("<br/><p align='center'><b>{0}</b></p><br><table id='rounded-corner' align='center' cellspacing=\"0\"><tr>", name);
 
