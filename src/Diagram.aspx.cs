@@ -51,7 +51,8 @@ namespace Allabex.Web.ArmRuk
             int width = 240, height = 260, t = 0;
             try
             {
-                curr = Convert.ToDateTime(Request.QueryString["date"]);
+                if (Request.QueryString["date"] != null)
+                    curr = Convert.ToDateTime(Request.QueryString["date"]);
                 // размер монитора клиента
                 if (Request.Browser.Cookies)
                 {
@@ -120,7 +121,7 @@ namespace Allabex.Web.ArmRuk
 
             // размер области диаграмы относительно размера монитора
             UltraChart1.Width = Unit.Pixel(width - 100);
-            UltraChart1.Height = Unit.Pixel(height - 340);
+            UltraChart1.Height = Unit.Pixel(Math.Max(height - 340, 100));   // на низком экране - не меньше 100 точек, как и ширина
             BuildDiagram();
 
             // элементы управления

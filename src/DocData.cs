@@ -8,10 +8,7 @@ namespace Allabex.Web.ArmRuk
     {
         private static string BuildConnectionString(string Server, string Database)
         {
-            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(Base.Vars.ConnectionString);
-            builder.DataSource = Server;
-            builder.InitialCatalog = Database;
-            return builder.ConnectionString;
+            return SqlCommon.BaseConnectionString(new string[] { Server, Database });
         }
 
         public static string GetTextToSigning(string Server, string Database, string ObjCode, int ObjLink)

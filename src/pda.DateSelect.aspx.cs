@@ -27,6 +27,8 @@ public class pda_DateSelect : System.Web.UI.Page
     }
     protected void Calendar1_SelectionChanged(object sender, EventArgs e)
     {
-        Response.Redirect(Opener.Value + "?date=" + Calendar1.SelectedDate.ToShortDateString());
+        // возврат только на страницу этого сайта: без схемы, сервера и папок
+        string opener = Opener.Value.Substring(Opener.Value.LastIndexOfAny(new char[] { '/', '\\', ':' }) + 1);
+        Response.Redirect(opener + "?date=" + Calendar1.SelectedDate.ToShortDateString());
     }
 }

@@ -29,7 +29,8 @@ namespace Allabex.Web.ArmRuk
             int width = 240, height = 260, ct = 0;
             try
             {
-                curr = Convert.ToDateTime(Request.QueryString["date"]);
+                if (Request.QueryString["date"] != null)
+                    curr = Convert.ToDateTime(Request.QueryString["date"]);
                 if (Request.Browser.Cookies)
                 {
                     if (Request.Cookies["ScrWidth"] != null)

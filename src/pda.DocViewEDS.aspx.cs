@@ -71,8 +71,8 @@ namespace Allabex.Web.ArmRuk
                         "<tr><td><img alt='{0}' width='16' height='16' src='images/signstatus_{0}.gif'/></td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
                         (string)r["Check"] == "FAIL" && (string)r["CheckSignature"] == "OK" ? "UNKNOWN" : r["Check"],
                         r["date"],
-                        r["REASON"],
-                        r["SubjectName"]);
+                        HttpUtility.HtmlEncode(r["REASON"].ToString()),
+                        HttpUtility.HtmlEncode(r["SubjectName"].ToString()));
                 }
                 sMyBase += "</table>";
                 table_signs.Text = sMyBase;
@@ -85,7 +85,7 @@ namespace Allabex.Web.ArmRuk
                     Logger.Error(text);
                     throw new Exception(text);
                 }
-                Text0.Text = "var text0='" + DocData.GetTextToSigning(serv, data, type, Convert.ToInt32(link)).Replace("'", "\\'") + "';";
+                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(serv, data, type, Convert.ToInt32(link))) + "';";
             }
             #endregion
         }

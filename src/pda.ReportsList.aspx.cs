@@ -65,7 +65,7 @@ namespace Allabex.Web.ArmRuk
                         if (name.Length > 53) name = name.Substring(0, 50) + "...";
                         link = "pda.CustomReport.aspx";
                         if (Convert.ToInt32(r["type"]) == 1) link = "pda.DocList.aspx";
-                        DOC.Controls.Add(new LiteralControl(String.Format("<span style='{3}'><a href='{6}?date={0}&link={1}&base={5}' style='display:block;text-align:center;width:100px;height:120px;text-decoration:none'><img src='images/{4}'><br />{2}</a></span>", curr.ToShortDateString(), r["link"], name, "float:left", img, HttpUtility.UrlEncode((string)r["base"]), link)));
+                        DOC.Controls.Add(new LiteralControl(String.Format("<span style='{3}'><a href='{6}?date={0}&link={1}&base={5}' style='display:block;text-align:center;width:100px;height:120px;text-decoration:none'><img src='images/{4}'><br />{2}</a></span>", curr.ToShortDateString(), r["link"], HttpUtility.HtmlEncode(name), "float:left", img, HttpUtility.UrlEncode((string)r["base"]), link)));
                     }
                     DOC.Controls.Add(new LiteralControl("</div>"));
                 }

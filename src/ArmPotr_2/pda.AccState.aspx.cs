@@ -49,21 +49,21 @@ namespace Allabex.Web.ArmRuk
 						string account = (dsFields.Tables[0].Rows[0]["ACCOUNT"] == System.DBNull.Value) ? "NULL" : Convert.ToInt64(dsFields.Tables[0].Rows[0]["ACCOUNT"]).ToString();
 						string corrValue = (dsFields.Tables[0].Rows[0]["CORR"] == System.DBNull.Value) ? "NULL" : Convert.ToInt64(dsFields.Tables[0].Rows[0]["CORR"]).ToString();
 						
-						AccName.Text = dsFields.Tables[0].Rows[0]["CORR_SNAME"].ToString();
+						AccName.Text = System.Web.HttpUtility.HtmlEncode(dsFields.Tables[0].Rows[0]["CORR_SNAME"].ToString());
 
 						#region Формируем ведомость из потоков
 
 						string strSQLStateShow = @"
-                        declare @RID uniqueidentifier set @RID='758D9D02-142E-405D-AB85-1DD39E30C394'
+                        declare @RID uniqueidentifier set @RID=newid()
                         
                         INSERT [dbo].[Sys_Control_Corr_Acc](RID,account,baccount,corr)
                             select @RID,{1},{2},{3}
 
-                        EXECUTE [dbo].[AccStateShow] @RID = '758D9D02-142E-405D-AB85-1DD39E30C394',
+                        EXECUTE [dbo].[AccStateShow] @RID = @RID,
                             @nLink = {0}, @cEndDate = '{4}'
 
                         DELETE FROM [dbo].[Sys_Control_Corr_Acc] WHERE [rid] =
-                            '758D9D02-142E-405D-AB85-1DD39E30C394'
+                            @RID
 
                         -- Поля
                         EXECUTE [dbo].[AccStateShow] @nLink = {0}
@@ -92,7 +92,7 @@ namespace Allabex.Web.ArmRuk
 							foreach (DataRow drField in dtFields.Rows)
 							{
 								if ("checked".CompareTo(drField["field_data"]) != 0)
-									str += "<th class=\"row0\">" + drField["title"].ToString() + "</th>";
+									str += "<th class=\"row0\">" + System.Web.HttpUtility.HtmlEncode(drField["title"].ToString()) + "</th>";
 							}
 							str += "</tr>";
 
@@ -114,14 +114,14 @@ namespace Allabex.Web.ArmRuk
 										string inputMask = drField["input_mask"].ToString();
 										if (!string.IsNullOrEmpty(inputMask))
 										{
-											double val = Convert.ToDouble(fieldValue);
+											double val = fieldValue == "" ? 0 : Convert.ToDouble(fieldValue);
 											dtSummary[drField["field_data"].ToString()] = val + Convert.ToDouble(dtSummary[drField["field_data"].ToString()]);
-											fieldValue = val.ToString("#,0.00");
+											fieldValue = fieldValue == "" ? "" : val.ToString("#,0.00");
 											str += string.Format("<td style=\"text-align:right\">{0}</td>", string.IsNullOrEmpty(fieldValue) ? "&nbsp;" : fieldValue);
 										}
 										else
 										{
-											str += string.Format("<td>{0}</td>", string.IsNullOrEmpty(fieldValue) ? "&nbsp;" : fieldValue);
+											str += string.Format("<td>{0}</td>", string.IsNullOrEmpty(fieldValue) ? "&nbsp;" : System.Web.HttpUtility.HtmlEncode(fieldValue));
 										}
 									}
 								}

@@ -241,7 +241,7 @@ namespace Allabex.Web.ArmRuk
 						object val = ds.Tables[0].Rows[j][i];
 						try
 						{
-							if (val != null && Convert.ToDouble(val) != 0)
+							if (val != null && val != DBNull.Value && Convert.ToDouble(val) != 0)
 							{
 								nullColumn = false;
 								break;
@@ -340,9 +340,10 @@ namespace Allabex.Web.ArmRuk
             i++;
             string URL = one_report.Replace(repPath, newpath);
             URL = URL.Replace('\\', '/');
-            return URL;
+            Response.Write(string.Format("<tr><td><a href='{0}'>Книга {1}</a></td></tr>", URL, i));
           }
-
+          Response.Write("</table>");
+          Response.End();
         }
         else
         {

@@ -329,7 +329,7 @@ namespace Allabex.Web.ArmRuk
 		{
 			try
 			{
-				if (ColorToSvodCorr.Count > 0 && ColorToSvodCorr[color.ToString()] != null)
+				if (ColorToSvodCorr.Count > 0 && !string.IsNullOrEmpty(ColorToSvodCorr[color.ToString()] as string))
 				{
 					// svod
 					string sql = String.Format("RO_WEB_GET_MAP_INFO @varKSiLinkTree={0}, @varKSdBegindate='{1}', @varKSdEndDate='{2}'",

@@ -52,8 +52,8 @@ namespace Allabex.Web.ArmRuk
                     strTable += string.Format("<tr><td><img alt='{0}' width='16' height='16' src='images/signstatus_{0}.gif'/></td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
                         (string)dr["Check"] == "FAIL" && (string)dr["CheckSignature"] == "OK" ? "UNKNOWN" : dr["Check"],
                         dr["date"],
-                        dr["REASON"],
-                        dr["SubjectName"]);
+                        HttpUtility.HtmlEncode(dr["REASON"].ToString()),
+                        HttpUtility.HtmlEncode(dr["SubjectName"].ToString()));
                 }
                 strTable += "</table>";
                 table_signs.Text = strTable;
@@ -65,7 +65,7 @@ namespace Allabex.Web.ArmRuk
                     Logger.Error(err);
                     throw new Exception(err);
                 }
-                Text0.Text = "var text0='" + DocData.GetTextToSigning(Serv, Database, ObjCode, Convert.ToInt32(Link)).Replace("'", "\\'") + "';";
+                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(Serv, Database, ObjCode, Convert.ToInt32(Link))) + "';";
             }
         }
 

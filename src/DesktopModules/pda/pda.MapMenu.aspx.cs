@@ -63,7 +63,7 @@ namespace Allabex.Web.ArmRuk
                 return "NoInfo";
             }
             //если есть в кэше
-            if (result != null && LastSave != 0 && Current_Time - LastSave < 120)
+            if (result != null && LastSave != 0 && Current_Time - LastSave >= 0 && Current_Time - LastSave < 120)
                 return result as string;
 
             int netThree = (col == 10127753 ? 1 : 0);

@@ -33,7 +33,7 @@ namespace Allabex.Web.ArmRuk
 
             string dtBegin = start.Substring(6, 2) + start.Substring(4, 2) + start.Substring(0, 4);
             string dtEnd = end.Substring(6, 2) + end.Substring(4, 2) + end.Substring(0, 4);
-            lbText.Text = string.Format("{0} [{1}-{2}]", name, dtBegin, dtEnd);
+            lbText.Text = System.Web.HttpUtility.HtmlEncode(string.Format("{0} [{1}-{2}]", name, dtBegin, dtEnd));
 
             DataTable dt1 = new DataTable();
             DataTable dt2 = new DataTable();

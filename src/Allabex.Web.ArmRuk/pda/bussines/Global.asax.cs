@@ -34,8 +34,10 @@ namespace Allabex.Web.ArmRuk
                     err = err.InnerException;
             string html = "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\">"+
                 "<html><head><title>Мобильный центр управления бюджетом - Ошибка</title></head><meta name=\"viewport\" content=\"width=240\" />" + 
-                            "<body><font style='color:red;font-weight:bold'>{0}</font><pre>{1}</pre></body></html>";
-            Response.Write(String.Format(html, err.Message, err.StackTrace));
+                            "<body><font style='color:red;font-weight:bold'>{0}</font></body></html>";
+            // стек вызовов - в журнал, пользователю только сообщение
+            Logger.Error(err.Message, err);
+            Response.Write(String.Format(html, HttpUtility.HtmlEncode(err.Message)));
             Response.StatusCode = 400;
             Server.ClearError();
         }

@@ -74,20 +74,20 @@ namespace Allabex.Web.ArmRuk
                             string corrcache = 
                             ds.Tables[0].Rows[0]["CORR"] != DBNull.Value ? Convert.ToInt64(ds.Tables[0].Rows[0]["CORR"]).ToString():"NULL";
                             
-                            AccName.Text = ds.Tables[0].Rows[0]["CORR_SNAME"].ToString();
+                            AccName.Text = HttpUtility.HtmlEncode(ds.Tables[0].Rows[0]["CORR_SNAME"].ToString());
 
                             //выполняем хранимую процедуру для получения книги сальдо и оборотов
                             cmd = string.Format(@"
-                        declare @RID uniqueidentifier set @RID='758D9D02-142E-405D-AB85-1DD39E30C394'
+                        declare @RID uniqueidentifier set @RID=newid()
                         
                         INSERT [dbo].[Sys_Control_Corr_Acc](RID,account,baccount,corr)
                             select @RID,{1},{2},{3}
 
-                        EXECUTE [dbo].[AccStateShow] @RID = '758D9D02-142E-405D-AB85-1DD39E30C394',
+                        EXECUTE [dbo].[AccStateShow] @RID = @RID,
                             @nLink = {0}, @cEndDate = '{4}'
 
                         DELETE FROM [dbo].[Sys_Control_Corr_Acc] WHERE [rid] =
-                            '758D9D02-142E-405D-AB85-1DD39E30C394'
+                            @RID
 
                         -- Поля
                         EXECUTE [dbo].[AccStateShow] @nLink = {0}
@@ -117,7 +117,7 @@ namespace Allabex.Web.ArmRuk
                                 //строим заголовки
                                 foreach (DataRow dr in dtCaption.Rows)
                                     if ("checked".CompareTo(dr["field_data"]) != 0)
-                                        html += "<th class=\"row0\">" + dr["title"].ToString() + "</th>";
+                                        html += "<th class=\"row0\">" + HttpUtility.HtmlEncode(dr["title"].ToString()) + "</th>";
                                 html += "</tr>";
 
                                 //подсумки
@@ -138,10 +138,10 @@ namespace Allabex.Web.ArmRuk
                                             string mask = drC["input_mask"].ToString();
                                             if (!string.IsNullOrEmpty(mask))
                                             {
-                                                double dval = Convert.ToDouble(val);
+                                                double dval = val == "" ? 0 : Convert.ToDouble(val);
                                                 drSum[drC["field_data"].ToString()] =
                                                     dval + Convert.ToDouble(drSum[drC["field_data"].ToString()]);
-                                                val = dval.ToString("#,0.00");
+                                                val = val == "" ? "" : dval.ToString("#,0.00");
                                                 html += string.Format(
                                                     "<td style=\"text-align:right\">{0}</td>",
                                                     string.IsNullOrEmpty(val) ? "&nbsp;" : val);
@@ -149,7 +149,7 @@ namespace Allabex.Web.ArmRuk
                                             else
                                                 html += string.Format(
                                                     "<td>{0}</td>",
-                                                    string.IsNullOrEmpty(val) ? "&nbsp;" : val);
+                                                    string.IsNullOrEmpty(val) ? "&nbsp;" : HttpUtility.HtmlEncode(val));
                                         }
                                     html += "</tr>";
                                 }

@@ -56,6 +56,8 @@ namespace Allabex.Web.ArmRuk
 
             int link = Convert.ToInt32(Request.QueryString["link"]);
             string docCode = Request.QueryString["docCode"];
+            if (docCode.IndexOfAny(new char[] { '/', '\\' }) >= 0)   // код - часть имен файлов отчета в TEMP\Report
+                throw new Exception("Неверные входные данные: docCode");
             string anotherBases = Request.QueryString["base"];
             connParam = SqlCommon.SplitBase(anotherBases);
             anotherServer = connParam[0];
@@ -167,8 +169,10 @@ namespace Allabex.Web.ArmRuk
                     {
                         i++;
                         string vrn = rn.Replace(phisPath, virtPath).Replace('\\', '/');
-                        return vrn;
+                        Response.Write(string.Format("<tr><td><a href='{0}'>Книга {1}</a></td></tr>", vrn, i));
                     }
+                    Response.Write("</table>");
+                    Response.End();
                     res = null;
                 }
                 else

@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Net;
+using System.Web;
 
 namespace Allabex.Web.ArmRuk.Blocks
 {
@@ -22,7 +23,11 @@ namespace Allabex.Web.ArmRuk.Blocks
 
                 foreach (Match m in re.Matches(HtmlPage))
                 {
-                    Result += string.Format("<li><a href='{0}&pda=1'>{1}</a></li>", m.Groups[1], m.Groups[2]);
+                    // адрес и текст ссылки - текст чужой страницы: в блок только http(s) и относительные адреса, закодированными
+                    string href = HttpUtility.HtmlDecode(m.Groups[1].Value);
+                    if (Regex.IsMatch(href, @"^\s*(?!https?:)[a-z][a-z0-9+.\-]*:", RegexOptions.IgnoreCase))
+                        continue;
+                    Result += string.Format("<li><a href='{0}&pda=1'>{1}</a></li>", HttpUtility.HtmlAttributeEncode(href), HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value)));
                 }
                 Result += "</ul>";
                 NewsBlock.Text = Result;

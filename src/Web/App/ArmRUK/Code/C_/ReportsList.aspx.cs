@@ -104,7 +104,7 @@ namespace Allabex.Web.ArmRuk
 								"<a href='{5}?date={0}&link={1}&base={4}'>{2}</a></td></tr></table></div></a></div>"+
 								"<div class='bot'><img alt='' src='App_Themes/Desktop/round/0.gif'>" +
 								"<div>&nbsp;</div></div></div></td>"
-                            , date.ToShortDateString(), row["link"], rep_name, imgName, System.Web.HttpUtility.UrlEncode((string)row["base"]), aspx);
+                            , date.ToShortDateString(), row["link"], System.Web.HttpUtility.HtmlEncode(rep_name), imgName, System.Web.HttpUtility.UrlEncode((string)row["base"]), aspx);
                         }
                         if (!f)
                             ol += "</tr>";
