@@ -51,6 +51,21 @@ public class AccountTests
         Assert.Contains("<td style=\"text-align:right\">" + credit.ToString("#,0.00", Ru) + "</td>", total);
         Assert.Contains("<td>&nbsp;</td>", total);
 
+        // строки другой ведомости, оставшиеся от ее сбоя, в эту не попадают; имя учреждения - текст
+        Db.Exec("INSERT INTO Sys_Control_Corr_Acc VALUES ('758D9D02-142E-405D-AB85-1DD39E30C394', 1, 1, 8)");
+        Db.Exec("UPDATE s_corr SET sname = 'Школа №5 <филиал>' WHERE link = 7");
+        try
+        {
+            page = b.Get($"AccState.aspx?varn=301&v={acc[0]},1,{acc[1]}");
+            Assert.Equal(ops.Rows.Count, Regex.Matches(page, "<tr class=\"row[01]\"><td>").Count);
+            Assert.Contains(">Школа №5 &lt;филиал&gt;</span>", page);
+        }
+        finally
+        {
+            Db.Exec("DELETE FROM Sys_Control_Corr_Acc");
+            Db.Exec("UPDATE s_corr SET sname = 'Школа №5' WHERE link = 7");
+        }
+
         Assert.Contains(">" + acc[2] + "<", b.Get($"pda.AccState.aspx?varn=301&v={acc[0]},1,{acc[1]}").Replace("value=\"", ">").Replace("\" readonly", "<"));
         var bad = b.Send(HttpMethod.Get, "AccState.aspx?varn=301&v=1,2");
         Assert.Contains("Некорректные входные параметры.", bad.Content.ReadAsStringAsync().Result);

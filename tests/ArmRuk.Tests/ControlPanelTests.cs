@@ -50,6 +50,11 @@ public class ControlPanelTests
             Assert.Contains(">" + Mln(g.Rows[0][0]) + "</span>", page);
         }
         finally { Db.Exec("UPDATE armNastr SET ControlPanel = 0"); }
+
+        // выписка в реестре, а ее данных еще нет: нет данных, а не ошибка
+        Db.Exec("INSERT INTO rem1(object, date, number, baccount, bcorr) VALUES (dbo.obj_id('D0512884'), '20261212', 'T41', 1, 1)");
+        try { Assert.Contains("<tr><td>Нет данных</td></tr>", b.Get("ControlPanel.aspx?date=12.12.2026")); }
+        finally { Db.Exec("DELETE FROM rem1 WHERE number = 'T41'"); }
     }
 
     [Fact]

@@ -28,6 +28,13 @@ public class DiagramTests
 
         Assert.DoesNotContain("chart-data", b.Get("Diagram.aspx?date=04.12.2026&per=7D&type=nothing"));
         Assert.DoesNotContain("chart-data", b.Get("pda.Diagram.aspx?date=04.12.2026&per=7D&type=nothing"));
+
+        // браузер без куки высоты экрана и ссылка без даты (диаграмма на сегодня)
+        foreach (System.Net.Cookie c in b.Cookies.GetCookies(new Uri(Site.Url)))
+            if (c.Name == "ScrHeight") c.Expired = true;
+        Assert.Contains("chart-data ColumnChart", b.Get("Diagram.aspx?date=04.12.2026&per=7D&type=s_exp"));
+        Assert.Contains(">Сумма выплат</span>", b.Get("Diagram.aspx?per=7D&type=s_exp"));
+        Assert.Contains(">Сумма выплат</span>", b.Get("pda.Diagram.aspx?per=7D&type=s_exp"));
     }
 
     [Fact]

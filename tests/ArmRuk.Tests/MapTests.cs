@@ -53,6 +53,21 @@ public class MapTests
     }
 
     [Fact]
+    public void RegionOutsideSvod_GetsItsOwnBudgetInfo()
+    {
+        Db.Exec("UPDATE armColorCorr SET SvodCorr = NULL WHERE COLOR = 15119440");
+        try
+        {
+            var b = Browser.SignedIn();
+            b.Get("FormMaps.aspx");
+            var info = Unicode(Ajax(b, "GetRaionInfo", "[30,30]"));
+            Assert.Contains(">Северный район</td>", info);
+            Assert.Contains(">  Доходы</td>", info);
+        }
+        finally { Db.Exec("UPDATE armColorCorr SET SvodCorr = 111 WHERE COLOR = 15119440"); }
+    }
+
+    [Fact]
     public void Details_ShowRegionPeriodAndThreeSectionTabs_AndPlanChartColoursRegions()
     {
         var b = Browser.SignedIn();

@@ -37,6 +37,17 @@ public class PeriodTests
     }
 
     [Fact]
+    public void Dates_AreEachUsersOwn()
+    {
+        var petrova = Browser.SignedIn("petrova", "petrova1");
+        petrova.Get("ReportsList.aspx?date=01.12.2026&link=2&base=localhost.budget");
+        var ivanov = Browser.SignedIn();
+        ivanov.Get("ReportsList.aspx?date=02.12.2026&link=2&base=localhost.budget");
+        Assert.Matches("value=\"01.12.2026\"[^>]*name=\"ctl00\\$Content\\$tbDateCurrent\"", petrova.Get("pda.Period.aspx"));
+        Assert.Matches("value=\"02.12.2026\"[^>]*name=\"ctl00\\$Content\\$tbDateCurrent\"", ivanov.Get("pda.Period.aspx"));
+    }
+
+    [Fact]
     public void SaveDates_ThroughAjaxPro_StoresDatesAndDailyChange()
     {
         var b = Browser.SignedIn();

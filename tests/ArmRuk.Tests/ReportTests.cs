@@ -18,6 +18,27 @@ public class ReportTests
     }
 
     [Fact]
+    public void Catalog_ReadsSecondBaseOnDottedServer_AndShowsNamesAsText()
+    {
+        Db.Exec("UPDATE armNastr SET ArmForReports = 'ARM_REPORTS,ARM_REPORTS', BksBase = ',127.0.0.1.budget'");
+        Db.Exec("UPDATE object_var SET name = 'Исполнение бюджета за день <черновик>' WHERE link = 101");
+        try
+        {
+            var b = Browser.SignedIn();
+            Assert.Contains("ReportsList.aspx?date=04.12.2026&link=2,2&base=localhost.budget%2c127.0.0.1.budget'>Исполнение бюджета</a>", b.Get("ControlPanel.aspx?date=04.12.2026"));
+            var page = b.Get("ReportsList.aspx?date=03.12.2026&link=2,2&base=localhost.budget%2c127.0.0.1.budget");
+            Assert.Contains("<a href='CustomReport.aspx?date=03.12.2026&link=101&base=127.0.0.1.budget'>Исполнение бюджета за день &lt;черновик&gt;</a>", page);
+            Assert.Contains(">Исполнение бюджета за день &lt;черновик&gt;</a>", b.Get("pda.ReportsList.aspx?date=03.12.2026&link=2,2&base=localhost.budget%2c127.0.0.1.budget"));
+            Assert.Contains("<div class='chart-title'>Поступления за неделю по 04.12.2026</div>", b.Get("CustomReport.aspx?date=04.12.2026&link=102&base=127.0.0.1.budget"));
+        }
+        finally
+        {
+            Db.Exec("UPDATE armNastr SET ArmForReports = 'ARM_REPORTS', BksBase = ''");
+            Db.Exec("UPDATE object_var SET name = 'Исполнение бюджета за день' WHERE link = 101");
+        }
+    }
+
+    [Fact]
     public void TableReport_OpensFrameset_ReusesFile_AndRefreshMakesItAnew()
     {
         var b = Browser.SignedIn();
@@ -49,7 +70,9 @@ public class ReportTests
 
         Assert.Contains("Нет данных", b.Get("CustomReport.aspx?date=06.12.2026&link=101&base=localhost.budget"));
         var bad = b.Send(HttpMethod.Get, "CustomReport.aspx?date=02.12.2026&link=999&base=localhost.budget");
-        Assert.Contains("Неверные входные данные: link", bad.Content.ReadAsStringAsync().Result);
+        var error = bad.Content.ReadAsStringAsync().Result;
+        Assert.Contains("Неверные входные данные: link", error);
+        Assert.DoesNotContain("Page_Load", error);   // стек вызовов - в журнале, не на странице
     }
 
     [Fact]
