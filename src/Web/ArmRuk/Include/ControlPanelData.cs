@@ -20,9 +20,9 @@ namespace Allabex.Web.ArmRuk
                         
                         select @cWhere = ' ((exists (select * from dbo.s_account bbb where bbb.link=r1.baccount and bbb.account=''' + replace(@cAcc,'''','''''') + ''')) OR ''' + replace(@cAcc,'''','''''') + '''='''') AND R1.DATE between ''' + convert(varchar, @dDateBegin, 112) + ''' AND ''' + convert(varchar, @dDateEnd, 112) + ''''
                         exec D0512884_SELECT @cWhere_Add = @cWhere");
-                Cmd.Parameters.AddWithValue("@cBegin", UserSqlDates.Instance.Begin);
-                Cmd.Parameters.AddWithValue("@cEnd", UserSqlDates.Instance.Current);
-                Cmd.Parameters.AddWithValue("@cAcc", Base.Vars.MainAcc);
+                Cmd.Parameters.AddWithValue("@cBegin", UserSqlDates.Instance.Begin ?? "");
+                Cmd.Parameters.AddWithValue("@cEnd", UserSqlDates.Instance.Current ?? "");
+                Cmd.Parameters.AddWithValue("@cAcc", Base.Vars.MainAcc ?? "");
                 return SqlCommon.ExecuteDataSet(Cmd);
             }
 

@@ -939,10 +939,10 @@ namespace Allabex.Web.ArmRuk
         public static string BaseConnectionString(string[] connParam)
         {
             string name = string.Join(".", connParam);
-            bool known = connParam.Length == 2 && string.Compare(name, Vars.User.SqlServer + "." + Vars.User.DataBase, true) == 0;
+            bool known = string.Compare(name, Vars.User.SqlServer + "." + Vars.User.DataBase, true) == 0;
             foreach (string b in (Vars.BksBase ?? "").Split(','))
-                known |= connParam.Length == 2 && string.Compare(name, b.Trim(), true) == 0;
-            if (!known)
+                known |= string.Compare(name, b.Trim(), true) == 0;
+            if (!known || connParam.Length != 2)
                 throw new Exception("База " + name + " не входит в список баз АРМ");
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(Vars.ConnectionString);
             builder.DataSource = connParam[0];
