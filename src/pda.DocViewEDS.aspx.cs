@@ -1,18 +1,14 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using System.Data;
+
+
 namespace Allabex.Web.ArmRuk
 {
-    using System;
-    using System.Data;
-    using System.Web;
-    using System.Web.Security;
-    using System.Web.UI;
-    using System.Web.UI.HtmlControls;
-    using System.Web.UI.WebControls;
-    using System.Web.UI.WebControls.WebParts;
-    using System.Data.SqlClient;
-    /// <summary>
-    /// Мобильное приложение -> Просмотр документ с подписями и печатью
-    /// </summary>
-    public class DocViewEDS : System.Web.UI.Page
+    public class pda_DocViewEDS : System.Web.UI.Page
     {
         protected HtmlForm Form1;
         protected HiddenField Sign;
@@ -25,77 +21,55 @@ namespace Allabex.Web.ArmRuk
         protected void Page_Load(object sender, EventArgs e)
         {
             Base.CheckConnection();
-            int link = Convert.ToInt32(Request.Params["Link"]);
-            string type = Request.Params["ObjCode"];
-            string serv = Request.Params["Serv"];
-            string data = Request.Params["Database"];
-            //логика подписи. Если подпись посылалась на сервер, то есть в запросе параметр  Sign значит пора подписать и сохранить его
-            string sign = Request.Params[Sign.UniqueID];
-            if (!String.IsNullOrEmpty(sign))
+
+            int Link = Convert.ToInt32(Request.Params["Link"]);
+            string ObjCode = Request.Params["ObjCode"];
+            string Serv = Request.Params["Serv"];
+            string Database = Request.Params["Database"];
+
+            string NewSign = Request.Params[Sign.UniqueID];
+            if (!string.IsNullOrEmpty(NewSign))
+                DocData.SetSignature(Serv, Database, ObjCode, Convert.ToInt32(Link), NewSign);
+
+            hlBack.NavigateUrl = string.Format("{0}DocPrint.aspx?link={4}&base={1}.{2}&docCode={3}", Base.Vars.BaseURL, HttpUtility.UrlEncode(Serv), HttpUtility.UrlEncode(Database), HttpUtility.UrlEncode(ObjCode), HttpUtility.UrlEncode(Link.ToString()));
+
+            DataSet DocInfo = DocData.GetDocInfo(Serv, Database, ObjCode, Convert.ToInt32(Link));
+            DocTitle.Text = string.Format("Документ: {0} №{1} от {2}", DocInfo.Tables[0].Rows[0]["name"],
+                DocInfo.Tables[1].Rows[0]["NUMBER"], ((DateTime)DocInfo.Tables[1].Rows[0]["DATE"]).ToShortDateString());
+
+            DataTable SignStatus = DocData.GetSignStatus(Serv, Database, ObjCode, Convert.ToInt32(Link));
+            if (SignStatus != null)
             {
-                DocData.SetSignature(serv, data, type, Convert.ToInt32(link), sign);
-            }
-            hlBack.NavigateUrl = String.Format("{0}DocPrint.aspx?link={4}&base={1}.{2}&docCode={3}", Base.Vars.BaseURL, HttpUtility.UrlEncode(serv), HttpUtility.UrlEncode(data), HttpUtility.UrlEncode(type), HttpUtility.UrlEncode(link.ToString()));
-            #region  Получения информации о документе
-
-            DataSet ds = DocData.GetDocInfo(serv, data, type, Convert.ToInt32(link));
-
-            DocTitle.Text = String.Format(
-                              "Документ: {0} №{1} от {2}",
-                              ds.Tables[0].Rows[0]["name"],
-                              ds.Tables[1].Rows[0]["NUMBER"],
-                              ((DateTime)ds.Tables[1].Rows[0]["DATE"]).ToShortDateString());
-            #endregion
-            #region Получение подписей документа
-
-            string sMyBase = string.Empty;
-            System.Data.DataTable dt = DocData.GetSignStatus(serv, data, type, Convert.ToInt32(link));
-            if (dt != null)
-            {
-                // выводим таблицу с подписями
-
-                sMyBase = String.Format(
-                    @"
+                string strTable = string.Format(@"
                     <style>
                         TABLE#signs TD{{vertical-align:top}}
                     </style>
                     <b>Подписи:</b>
-                    <table class='simpletable' id='signs' cellspacing='0' cellpadding='2' border='0'><tr><th colspan='2'>{0}</th><th>{1}</th><th>{2}</th></tr>",
-                    "Дата",
-                    "Описание",
-                    "Кем подписано");
-                foreach (DataRow r in dt.Rows)
+                    <table class='simpletable' id='signs' cellspacing='0' cellpadding='2' border='0'><tr><th colspan='2'>{0}</th><th>{1}</th><th>{2}</th></tr>", "Дата", "Описание", "Кем подписано");
+                foreach (DataRow dr in SignStatus.Rows)
                 {
-                    DBNullToStr(r);
-                    sMyBase += String.Format(
-                        "<tr><td><img alt='{0}' width='16' height='16' src='images/signstatus_{0}.gif'/></td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
-                        (string)r["Check"] == "FAIL" && (string)r["CheckSignature"] == "OK" ? "UNKNOWN" : r["Check"],
-                        r["date"],
-                        HttpUtility.HtmlEncode(r["REASON"].ToString()),
-                        HttpUtility.HtmlEncode(r["SubjectName"].ToString()));
+                    DBNullToStr(dr);
+                    strTable += string.Format("<tr><td><img alt='{0}' width='16' height='16' src='images/signstatus_{0}.gif'/></td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
+                        (string)dr["Check"] == "FAIL" && (string)dr["CheckSignature"] == "OK" ? "UNKNOWN" : dr["Check"],
+                        dr["date"],
+                        HttpUtility.HtmlEncode(dr["REASON"].ToString()),
+                        HttpUtility.HtmlEncode(dr["SubjectName"].ToString()));
                 }
-                sMyBase += "</table>";
-                table_signs.Text = sMyBase;
+                strTable += "</table>";
+                table_signs.Text = strTable;
 
-                string text = DocData.GetTextToSigning(serv, data, type, Convert.ToInt32(link));
-                if (String.IsNullOrEmpty(text))
+                string textToSigning = DocData.GetTextToSigning(Serv, Database, ObjCode, Convert.ToInt32(Link));
+                if (string.IsNullOrEmpty(textToSigning))
                 {
-                    string txt = "Получен пустой текст для подписывания. Сервер={0}, База={1}, Тип={2}, Линк={3}";
-                    text = string.Format(txt, serv, data, type, Convert.ToInt32(link));
-                    Logger.Error(text);
-                    throw new Exception(text);
+                    string err = string.Format("Получен пустой текст для подписывания. Сервер={0}, База={1}, Тип={2}, Линк={3}", Serv, Database, ObjCode, Convert.ToInt32(Link));
+                    Logger.Error(err);
+                    throw new Exception(err);
                 }
-                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(serv, data, type, Convert.ToInt32(link))) + "';";
+                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(Serv, Database, ObjCode, Convert.ToInt32(Link))) + "';";
             }
-            #endregion
         }
-        #region Функции обработки подписей
 
-        /// <summary>
-        /// Замена DBNull значений в строке
-        /// </summary>
-        /// <param name="dr"></param>
-        public void DBNullToStr(DataRow dr)
+        public void DBNullToStr(System.Data.DataRow dr)
         {
             for (int i = 0; i < dr.ItemArray.Length; i++)
             {
@@ -105,7 +79,5 @@ namespace Allabex.Web.ArmRuk
                 }
             }
         }
-
-        #endregion
     }
 }
