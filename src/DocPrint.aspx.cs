@@ -72,8 +72,8 @@ namespace Allabex.Web.ArmRuk
             virtPath = PathProvider.MapVirtualRepGen(false, link.ToString());
             phisPath = PathProvider.MapPhisicalRepGen(false, link.ToString());
             
-            string rportFn = GetTableReport(dsInfoDocForDKP, docCode);
-            if (rportFn != null)
+            string reportUrl = GetTableReport(dsInfoDocForDKP, docCode);
+            if (reportUrl != null)
             {
                 FileInfo fi = new FileInfo(phisPath + "\\" + nameFile + ".htm" );
                 DateTime dtNowToShortDateString = DateTime.Now;
@@ -84,7 +84,7 @@ namespace Allabex.Web.ArmRuk
                     dtWriteTime = fi.LastWriteTime;
                     dtWriteTime.ToShortDateString();
                 }
-                string finalname = CreateFramesHtml(rportFn, docCode, link.ToString());
+                string finalname = CreateFramesHtml(reportUrl, docCode, link.ToString());
 				Response.Redirect(finalname+"?link="+link.ToString()+"&docCode="+docCode+"&base="+HttpUtility.UrlEncode(anotherBases));
             }
             else

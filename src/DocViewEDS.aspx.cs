@@ -48,13 +48,13 @@ namespace Allabex.Web.ArmRuk
             #endregion
             #region Получение подписей документа
 
-            string sMyBase = string.Empty;
+            string strTable = string.Empty;
             System.Data.DataTable dt = DocData.GetSignStatus(serv, data, type, Convert.ToInt32(link));
             if (dt != null)
             {
                 // выводим таблицу с подписями
 
-                sMyBase = String.Format(
+                strTable = String.Format(
                     @"
                     <style>
                         TABLE#signs TD{{vertical-align:top}}
@@ -67,15 +67,15 @@ namespace Allabex.Web.ArmRuk
                 foreach (DataRow r in dt.Rows)
                 {
                     DBNullToStr(r);
-                    sMyBase += String.Format(
+                    strTable += String.Format(
                         "<tr><td><img alt='{0}' width='16' height='16' src='images/signstatus_{0}.gif'/></td><td>{1}</td><td>{2}</td><td>{3}</td></tr>",
                         (string)r["Check"] == "FAIL" && (string)r["CheckSignature"] == "OK" ? "UNKNOWN" : r["Check"],
                         r["date"],
                         HttpUtility.HtmlEncode(r["REASON"].ToString()),
                         HttpUtility.HtmlEncode(r["SubjectName"].ToString()));
                 }
-                sMyBase += "</table>";
-                table_signs.Text = sMyBase;
+                strTable += "</table>";
+                table_signs.Text = strTable;
 
                 string text = DocData.GetTextToSigning(serv, data, type, Convert.ToInt32(link));
                 if (String.IsNullOrEmpty(text))

@@ -109,21 +109,21 @@ namespace Allabex.Web.ArmRuk
             string color = SqlCommon.GetScalar(string.Format
             (@"select color from armColorCorr where corr={0}",corrId));
             string conn = maps.ConnectionString(Convert.ToInt32(color), false);
-            string Do = corrId.ToString();
+            string corrIn = corrId.ToString();
 
-            string SvodBase = SqlCommon.GetScalar(string.Format
+            string svodCorr = SqlCommon.GetScalar(string.Format
             ("declare @cBase varchar(254), @nCorr int select @cBase = (select value from s_corr_app where link_up = sca.link_up and object = dbo.obj_id('REFERENCE_BASE') and orders=sca.orders) FROM s_corr_app sca where sca.value = '{0}' and sca.object = dbo.obj_id('DICTIONARY_COLOR_IMNS') declare @cCmd nvarchar(4000) if isnull(@cBase, '') <> '' select @cCmd = N'SELECT @nCorr = LINK_UP FROM ' + @cBase + '.dbo.S_CORR_APP WHERE VALUE = ''' + '{0}' + '''  AND OBJECT = dbo.obj_id(''DICTIONARY_COLOR_IMNS'') ' else select @cCmd = N'SELECT @nCorr = LINK_UP FROM S_CORR_APP WHERE VALUE = ''' + '{0}' + '''  AND OBJECT = dbo.obj_id(''DICTIONARY_COLOR_IMNS'') ' exec sp_executesql @cCmd, N'@nCorr int OUTPUT', @nCorr OUTPUT select @nCorr", color),conn);
-            if(SvodBase != null && SvodBase != "")
-                Do = SvodBase;
+            if(svodCorr != null && svodCorr != "")
+                corrIn = svodCorr;
 
             string str;
             if (mode!= null && mode.Trim() == "1")
             {
-                str = string.Format("exec VJ_REPORT_SVOD_VALUE @linkRep=0, @corr_In={0}, @dDateBegin='{1}', @dDateEnd='{2}', @codeDoc='DOCUMENTS_72N317', @codeDocStr='DOCUMENTS_72N317', @sumNumStr='16|16|16', @fields='r.name, r.code, r.cbkexp, r.razdel, r.bar, r.gr, r.orders', @from='', @where='', @order='', @group='name, code, cbkexp, razdel, bar, gr, orders'", Do, safeStart, safeEnd);
+                str = string.Format("exec VJ_REPORT_SVOD_VALUE @linkRep=0, @corr_In={0}, @dDateBegin='{1}', @dDateEnd='{2}', @codeDoc='DOCUMENTS_72N317', @codeDocStr='DOCUMENTS_72N317', @sumNumStr='16|16|16', @fields='r.name, r.code, r.cbkexp, r.razdel, r.bar, r.gr, r.orders', @from='', @where='', @order='', @group='name, code, cbkexp, razdel, bar, gr, orders'", corrIn, safeStart, safeEnd);
             }
             else
             {
-                str = string.Format("exec VJ_REPORT_SVOD_VALUE @linkRep=0, @corr_In={0}, @dDateBegin='{1}', @dDateEnd='{2}', @codeDoc='DOCUMENTS_72N317', @codeDocStr='DOCUMENTS_72N317', @sumNumStr='16|16|16', @fields='r.name, r.code, r.cbkexp, r.razdel, r.bar, r.gr, r.orders', @from='', @where='', @order='', @group='name, code, cbkexp, razdel, bar, gr, orders'", Do, safeStart, safeEnd);
+                str = string.Format("exec VJ_REPORT_SVOD_VALUE @linkRep=0, @corr_In={0}, @dDateBegin='{1}', @dDateEnd='{2}', @codeDoc='DOCUMENTS_72N317', @codeDocStr='DOCUMENTS_72N317', @sumNumStr='16|16|16', @fields='r.name, r.code, r.cbkexp, r.razdel, r.bar, r.gr, r.orders', @from='', @where='', @order='', @group='name, code, cbkexp, razdel, bar, gr, orders'", corrIn, safeStart, safeEnd);
             }
             
             DataSet dsTR = SqlCommon.ExecuteDataSet(conn, str);

@@ -49,10 +49,10 @@ namespace Allabex.Web.ArmRuk
                 exGraph.DataSource = mapplan.GetSourceGraph;
                 exGraph.JavaScriptFileName = "ks_scripts/ig_webchart.js";
                 exGraph.DataBind();
-                InializeGraph();
+                InitializeGraph();
             }
         }
-        private void InializeGraph()
+        private void InitializeGraph()
         {
             exGraph.TitleTop.Text = mapplan.GetTitle;
             exGraph.Height = mapplan.GetCountRaions*70+100;

@@ -216,14 +216,14 @@ namespace Allabex.Web.ArmRuk
             }
             t.Rows.Add(trh);
 
-            bool bool_True = true;
-            string corr1_n_ex = "";
+            bool odd = true;
+            string corrColumn = "";
 
             // Не может быть больше одного поля поэтому проверяем сразу вообще любое
             if (ds.Tables[0].Columns.Contains("corr1_n_ex"))
-                corr1_n_ex = "corr1_n_ex";
+                corrColumn = "corr1_n_ex";
             else
-                corr1_n_ex = "corr_sname";
+                corrColumn = "corr_sname";
 
             decimal sum_exec = 0;
 
@@ -236,7 +236,7 @@ namespace Allabex.Web.ArmRuk
                 object[] l = new object[] { row_["NUMBER"]
                     , (row_["DATE"] == DBNull.Value ? "" : row_["DATE"].ToString().Substring(0, 10))
                     , row_["SUM_CALC"]
-                    , row_[corr1_n_ex]
+                    , row_[corrColumn]
                     , row_["CACCOUNT"]
                     , row_["CORR3_SNAME"]
                     , row_["CACCOUNT3"] };
@@ -265,13 +265,13 @@ namespace Allabex.Web.ArmRuk
                         t_r.Cells.Add(td);
                     }
 
-                if (bool_True)
+                if (odd)
                     t_r.CssClass = "row0";
                 else
                     t_r.CssClass = "row1";
 
                 t.Rows.Add(t_r);
-                bool_True = !bool_True;
+                odd = !odd;
             }
 
             if (ds.Tables[0].Rows.Count > 1)

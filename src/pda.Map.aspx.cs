@@ -73,7 +73,7 @@ namespace Allabex.Web.ArmRuk
                 if (zoom == 1.0 || Base.Vars.User.IsIPhone)
                     Cur_Color = bmp.GetPixel(Px, Py);
                 else
-                    Cur_Color = Test(bmp, Px, Py, Convert.ToInt32(5.0 * zoom));
+                    Cur_Color = FindColor(bmp, Px, Py, Convert.ToInt32(5.0 * zoom));
 
                 //если нам подходит этот цвет
                 if (Cur_Color != Color.FromArgb(111, 0, 0, 0))
@@ -145,7 +145,7 @@ namespace Allabex.Web.ArmRuk
         /// <param name="y">координата y</param>
         /// <param name="radius">радиус области</param>
         /// <returns>Возвращает необходимый цвет</returns>
-        private Color Test(Bitmap img, int x, int y, int radius)
+        private Color FindColor(Bitmap img, int x, int y, int radius)
         {
             Hashtable col = new Hashtable();
             for (int i = -radius; i <= radius; i++)

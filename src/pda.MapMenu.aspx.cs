@@ -66,9 +66,9 @@ namespace Allabex.Web.ArmRuk
             if (result != null && LastSave != 0 && Current_Time - LastSave >= 0 && Current_Time - LastSave < 120)
                 return result as string;
 
-            int netThree = (col == 10127753 ? 1 : 0);
+            int mode = (col == 10127753 ? 1 : 0);
 
-            string resMap = MapManager.Instance.GetInfo(Convert.ToInt32(ColorToCorr[col.ToString()]), netThree, col);
+            string resMap = MapManager.Instance.GetInfo(Convert.ToInt32(ColorToCorr[col.ToString()]), mode, col);
             resMap += "<br/>";
             resMap += GetMenu(X, Y);
             WBCache.Set(resMap, "Info" + col.ToString());

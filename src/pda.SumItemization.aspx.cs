@@ -140,27 +140,27 @@ namespace Allabex.Web.ArmRuk
             }
             tblInfo.Rows.Add(tr0);
 
-            String QueryResult;
+            String corrColumn;
             if (ds.Tables[0].Columns.Contains("corr1_n_ex"))
             {
-                QueryResult = "corr1_n_ex";
+                corrColumn = "corr1_n_ex";
             }
             else
             {
-                QueryResult = "corr_sname";
+                corrColumn = "corr_sname";
             }
 
             bool odd = true;
             decimal SumTotal = 0;
-            foreach (DataRow D1 in ds.Tables[0].Rows)
+            foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 // Исключим документ из состава отчета
-                if (D1["exec"].ToString() == "0")
+                if (dr["exec"].ToString() == "0")
                     continue;
 
                 TableRow tr = new TableRow();
-                object[] rowVals = new object[] { D1["NUMBER"], D1["DATE"] == DBNull.Value ? "" : D1["DATE"].ToString().Substring(0,10), D1["SUM_CALC"], D1[QueryResult], D1["CACCOUNT"], D1["CORR3_SNAME"], D1["CACCOUNT3"] };
-                SumTotal += (decimal)D1["SUM_CALC"];
+                object[] rowVals = new object[] { dr["NUMBER"], dr["DATE"] == DBNull.Value ? "" : dr["DATE"].ToString().Substring(0,10), dr["SUM_CALC"], dr[corrColumn], dr["CACCOUNT"], dr["CORR3_SNAME"], dr["CACCOUNT3"] };
+                SumTotal += (decimal)dr["SUM_CALC"];
                 for (int j = 0; j < rowVals.Length; j++)
                 {
                     if (array_search((String)vals[j], hideColumns) != -1)
@@ -170,9 +170,9 @@ namespace Allabex.Web.ArmRuk
                     td.Text = HttpUtility.HtmlEncode(rowVals[j].ToString());
                     if (j == PayCrdColumn)
                     {
-                        double temp1 = Convert.ToDouble(td.Text);
-                        string temp2 = temp1.ToString("#,0.00");
-                        td.Text = temp2 == "" ? "&nbsp;" : temp2;
+                        double amount = Convert.ToDouble(td.Text);
+                        string formatted = amount.ToString("#,0.00");
+                        td.Text = formatted == "" ? "&nbsp;" : formatted;
                         td.HorizontalAlign = HorizontalAlign.Right;
                     }
                     if (j == PayCrdColumn && ds.Tables[0].Rows.Count == 1 && comp != SumTotal)
@@ -197,11 +197,11 @@ namespace Allabex.Web.ArmRuk
             {
                 TableRow tr = new TableRow();
                 tr.BackColor = Color.FromArgb(255, 255, 193);
-                double temp1 = Convert.ToDouble(SumTotal);
-                string temp2 = temp1.ToString("#,0.00");
-                temp2 = temp2 == "" ? "&nbsp;" : temp2;
-                temp2 = comp == SumTotal ? temp2 : "<font color='red'>" + temp2 + "</font>";
-                object[] totalVals = new object[] { "", "", temp2, "", "", "", "" };
+                double amount = Convert.ToDouble(SumTotal);
+                string formatted = amount.ToString("#,0.00");
+                formatted = formatted == "" ? "&nbsp;" : formatted;
+                formatted = comp == SumTotal ? formatted : "<font color='red'>" + formatted + "</font>";
+                object[] totalVals = new object[] { "", "", formatted, "", "", "", "" };
                 for (int j = 0; j < totalVals.Length; j++)
                 {
                     if (array_search((String)vals[j], hideColumns) != -1)

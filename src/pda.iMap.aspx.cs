@@ -73,7 +73,7 @@ namespace Allabex.Web.ArmRuk
             }
 		}
 
-        private Color Test(Bitmap img, int x, int y, int radius)
+        private Color FindColor(Bitmap img, int x, int y, int radius)
         {
             System.Collections.Hashtable cc = new Hashtable();
             for (int dx = -radius; dx <= radius; ++dx)

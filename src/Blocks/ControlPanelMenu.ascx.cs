@@ -120,18 +120,18 @@ namespace Allabex.Web.ArmRuk.Blocks
             DataTable dt = dsReportCatalogs.Clone();
             foreach (DataRow RowReports in dsReportCatalogs.Rows)
             {
-                int Yes = -1;
+                int found = -1;
                 for (int j = 0; j < dt.Rows.Count; j++)
                 {
                     if (RowReports["name"].ToString() == dt.Rows[j]["name"].ToString())
                     {
-                        Yes = j;
+                        found = j;
                     }
                 }
-                if (Yes > -1)
+                if (found > -1)
                 {
-                    dt.Rows[Yes]["link"] = dt.Rows[Yes]["link"].ToString() + "," + RowReports["link"].ToString();
-                    dt.Rows[Yes]["base"] = dt.Rows[Yes]["base"].ToString() + "," + RowReports["base"].ToString();
+                    dt.Rows[found]["link"] = dt.Rows[found]["link"].ToString() + "," + RowReports["link"].ToString();
+                    dt.Rows[found]["base"] = dt.Rows[found]["base"].ToString() + "," + RowReports["base"].ToString();
                 }
                 else
                     dt.Rows.Add(RowReports.ItemArray);
