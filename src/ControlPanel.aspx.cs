@@ -33,8 +33,7 @@ namespace Allabex.Web.ArmRuk
             string dt = "";
             if (this.Page.IsPostBack)
             {
-                string fd = CustomDateTime.ConvertToYMD(WebDateChooser2.Text, CustomDateTime.DF.DMYP);
-                dt = fd;
+                dt = CustomDateTime.ConvertToYMD(WebDateChooser2.Text, CustomDateTime.DF.DMYP);
             }
             else if (Request["date"] != null)
             {

@@ -168,9 +168,9 @@ namespace Allabex.Web.ArmRuk
             {
                 link = "";
                 if ((int)o[0] == 0)
-                    link = ((int)o[1]).ToString() + "D";
+                    link = o[1].ToString() + "D";
                 else
-                    link = ((int)o[0]).ToString() + "M";
+                    link = o[0].ToString() + "M";
                 expr = string.Format("Diagram.aspx?date={0}&per={1}&type={2}&ct={3}",
                                                     Request.QueryString["date"],
                                                     link,

@@ -75,15 +75,6 @@ namespace Allabex.Web.ArmRuk
             string reportUrl = GetTableReport(dsInfoDocForDKP, docCode);
             if (reportUrl != null)
             {
-                FileInfo fi = new FileInfo(phisPath + "\\" + nameFile + ".htm" );
-                DateTime dtNowToShortDateString = DateTime.Now;
-                dtNowToShortDateString.ToShortDateString();
-                DateTime dtWriteTime;
-                if (fi.Exists)
-                {
-                    dtWriteTime = fi.LastWriteTime;
-                    dtWriteTime.ToShortDateString();
-                }
                 string finalname = CreateFramesHtml(reportUrl, docCode, link.ToString());
 				Response.Redirect(finalname+"?link="+link.ToString()+"&docCode="+docCode+"&base="+HttpUtility.UrlEncode(anotherBases));
             }

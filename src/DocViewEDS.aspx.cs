@@ -33,12 +33,12 @@ namespace Allabex.Web.ArmRuk
             string sign = Request.Params[Sign.UniqueID];
             if (!String.IsNullOrEmpty(sign))
             {
-                DocData.SetSignature(serv, data, type, Convert.ToInt32(link), sign);
+                DocData.SetSignature(serv, data, type, link, sign);
             }
             hlBack.NavigateUrl = String.Format("{0}DocPrint.aspx?link={4}&base={1}.{2}&docCode={3}", Base.Vars.BaseURL, HttpUtility.UrlEncode(serv), HttpUtility.UrlEncode(data), HttpUtility.UrlEncode(type), HttpUtility.UrlEncode(link.ToString()));
             #region  Получения информации о документе
 
-            DataSet ds = DocData.GetDocInfo(serv, data, type, Convert.ToInt32(link));
+            DataSet ds = DocData.GetDocInfo(serv, data, type, link);
 
             DocTitle.Text = String.Format(
                               "Документ: {0} №{1} от {2}",
@@ -49,7 +49,7 @@ namespace Allabex.Web.ArmRuk
             #region Получение подписей документа
 
             string strTable = string.Empty;
-            System.Data.DataTable dt = DocData.GetSignStatus(serv, data, type, Convert.ToInt32(link));
+            System.Data.DataTable dt = DocData.GetSignStatus(serv, data, type, link);
             if (dt != null)
             {
                 // выводим таблицу с подписями
@@ -77,15 +77,15 @@ namespace Allabex.Web.ArmRuk
                 strTable += "</table>";
                 table_signs.Text = strTable;
 
-                string text = DocData.GetTextToSigning(serv, data, type, Convert.ToInt32(link));
+                string text = DocData.GetTextToSigning(serv, data, type, link);
                 if (String.IsNullOrEmpty(text))
                 {
                     string txt = "Получен пустой текст для подписывания. Сервер={0}, База={1}, Тип={2}, Линк={3}";
-                    text = string.Format(txt, serv, data, type, Convert.ToInt32(link));
+                    text = string.Format(txt, serv, data, type, link);
                     Logger.Error(text);
                     throw new Exception(text);
                 }
-                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(serv, data, type, Convert.ToInt32(link))) + "';";
+                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(serv, data, type, link)) + "';";
             }
             #endregion
         }

@@ -18,10 +18,7 @@ namespace Allabex.Web.ArmRuk
             
             AjaxPro.Utility.RegisterTypeForAjax(typeof(FormMaps));
             
-            string hidden = "hfCoord";
-            string value = "-1;-1";
-
-            ClientScript.RegisterHiddenField(hidden, value);
+            ClientScript.RegisterHiddenField("hfCoord", "-1;-1");
             string chk = SqlCommon.GetScalar("if(object_id('stat')is null)select 0 else select 1");
             if ((chk == null) || (chk.Trim() == "0"))
             {
@@ -79,8 +76,7 @@ namespace Allabex.Web.ArmRuk
             }
             if (infoCached != null && prevTime != 0 && (nowSec - prevTime) < 120)
             {
-                string s = infoCached as string;
-                return s;
+                return infoCached as string;
             }
             
             int raion = (color == 10127753) ? 1 : 0;
@@ -144,9 +140,7 @@ namespace Allabex.Web.ArmRuk
         [AjaxPro.AjaxMethod(AjaxPro.HttpSessionStateRequirement.ReadWrite)]
         public int getColor(int X, int Y)
         {
-            int color;
-            color = MapManager.Instance.GetPixel(X, Y);
-            return color;
+            return MapManager.Instance.GetPixel(X, Y);
         }
 
         [AjaxPro.AjaxMethod(AjaxPro.HttpSessionStateRequirement.ReadWrite)]

@@ -105,10 +105,8 @@ namespace Allabex.Web.ArmRuk
             for (int i = 0; i < allInfo.Tables.Count; i++)
             {
                 countRaions++;
-                DataTable t = (DataTable)allInfo.Tables[i];
+                DataTable t = allInfo.Tables[i];
                 DataRow row = tableInfo.NewRow();
-                idxGraph++;
-                idxGraph--;
                 decimal plan = t.Rows[idxGraph]["PLAN"] != DBNull.Value ? (decimal)t.Rows[idxGraph]["PLAN"] : 0;
                 decimal isp = t.Rows[idxGraph]["ISP"] != DBNull.Value ? (decimal)t.Rows[idxGraph]["ISP"] : 0;
                 corrProc.Add(t.Rows[idxGraph]["PROC"]);

@@ -33,16 +33,8 @@ namespace Allabex.Web.ArmRuk
                 Logger.Warn("Используем текущую");
             }
 
-            string[] links;
-            {
-                string Link = Request.QueryString["link"].ToString();
-                links = Link.Split(new char[] { ',' });
-            }
-            string[] bases;
-            {
-                string Base = Request.QueryString["base"].ToString();
-                bases = Base.Split(new char[] { ',' });
-            }
+            string[] links = Request.QueryString["link"].ToString().Split(new char[] { ',' });
+            string[] bases = Request.QueryString["base"].ToString().Split(new char[] { ',' });
 
             for (int i = 0; i < links.Length; i++)
             {

@@ -250,10 +250,8 @@ namespace Allabex.Web.ArmRuk
 
                         if (n == col)
                         {
-                            double d;
-                            d = Convert.ToDouble(td.Text);
-                            string formatedD;
-                            formatedD = d.ToString("#,0.00");
+                            double d = Convert.ToDouble(td.Text);
+                            string formatedD = d.ToString("#,0.00");
                             td.Text = string.IsNullOrEmpty(formatedD) ? "&nbsp;" : formatedD;
                             td.HorizontalAlign = HorizontalAlign.Right;
                         }
@@ -278,8 +276,7 @@ namespace Allabex.Web.ArmRuk
             {
                 TableRow tr = new TableRow();
                 tr.BackColor = Color.FromArgb(255, 255, 193);
-                string formatedD;
-                formatedD = Convert.ToDouble(sum_exec).ToString("#,0.00");
+                string formatedD = Convert.ToDouble(sum_exec).ToString("#,0.00");
                 formatedD = string.IsNullOrEmpty(formatedD) ? "&nbsp;" : formatedD;
                 formatedD = (summ == sum_exec) ? formatedD : "<font color='red'>" + formatedD + "</font>";
 

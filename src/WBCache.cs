@@ -122,7 +122,6 @@ namespace Allabex.Web.ArmRuk
 		// Восстановить объект из файла
 		private static object DeserializedObjectFromFile(string fileName)
 		{
-			string cacheFile = fileName.Split('_')[0];
 			if (System.IO.File.Exists(Path(string.Format("dt_{0}", fileName))) ||
 				System.IO.File.Exists(Path(string.Format("ds_{0}", fileName))))
 			{

@@ -41,16 +41,8 @@ namespace Allabex.Web.ArmRuk
             Base.CheckConnection();
             pagest.Value = Convert.ToInt64(GetParam("pagest", "0")).ToString();
             int pst = Convert.ToInt32(pagest.Value);
-            string link = Request.QueryString["link"];
-            string[] links;
-            {
-                links = link.Split(new char[] { ',' });
-            }
-            string[] bases;
-            {
-                string Base = Request.QueryString["base"];
-                bases = Base.Split(new char[] { ',' });
-            }
+            string[] links = Request.QueryString["link"].Split(new char[] { ',' });
+            string[] bases = Request.QueryString["base"].Split(new char[] { ',' });
 
 
             for (int i = 0; i < links.Length; i++)
@@ -126,15 +118,15 @@ namespace Allabex.Web.ArmRuk
                         if (o != DBNull.Value)
                         {
                             if (o.GetType() == System.Type.GetType("System.DateTime"))
-                                ol += string.Format("<td><a href='DocPrint.aspx?link={1}&base={2}&docCode={3}'>{0}</a></td>", Convert.ToDateTime(o).ToShortDateString(), dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode((string)bases[i]), code);
+                                ol += string.Format("<td><a href='DocPrint.aspx?link={1}&base={2}&docCode={3}'>{0}</a></td>", Convert.ToDateTime(o).ToShortDateString(), dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode(bases[i]), code);
                             else if (o.GetType() == System.Type.GetType("System.Decimal"))
-                                ol += string.Format(CultureInfo.CurrentCulture, "<td align='right'><a href='DocPrint.aspx?link={1}&base={2}&docCode={3}'>{0:C}</a></td>", o, dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode((string)bases[i]), code);
+                                ol += string.Format(CultureInfo.CurrentCulture, "<td align='right'><a href='DocPrint.aspx?link={1}&base={2}&docCode={3}'>{0:C}</a></td>", o, dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode(bases[i]), code);
                             else
-                                ol += string.Format("<td><a href='DocPrint.aspx?link={1}&base={2}&docCode={3}'>{0}</a></td>", o.ToString(), dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode((string)bases[i]), code);
+                                ol += string.Format("<td><a href='DocPrint.aspx?link={1}&base={2}&docCode={3}'>{0}</a></td>", o.ToString(), dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode(bases[i]), code);
                         }
                         else
                         {
-                            ol += string.Format("<td><a href='DocPrint.aspx?link={0}&base={1}&docCode={2}'>&nbsp;</a></td>", dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode((string)bases[i]), code);
+                            ol += string.Format("<td><a href='DocPrint.aspx?link={0}&base={1}&docCode={2}'>&nbsp;</a></td>", dt.Rows[sti]["link"], System.Web.HttpUtility.UrlEncode(bases[i]), code);
                         }
                     }
                     ol += "</tr>";

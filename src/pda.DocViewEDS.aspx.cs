@@ -29,15 +29,15 @@ namespace Allabex.Web.ArmRuk
 
             string NewSign = Request.Params[Sign.UniqueID];
             if (!string.IsNullOrEmpty(NewSign))
-                DocData.SetSignature(Serv, Database, ObjCode, Convert.ToInt32(Link), NewSign);
+                DocData.SetSignature(Serv, Database, ObjCode, Link, NewSign);
 
             hlBack.NavigateUrl = string.Format("{0}DocPrint.aspx?link={4}&base={1}.{2}&docCode={3}", Base.Vars.BaseURL, HttpUtility.UrlEncode(Serv), HttpUtility.UrlEncode(Database), HttpUtility.UrlEncode(ObjCode), HttpUtility.UrlEncode(Link.ToString()));
 
-            DataSet DocInfo = DocData.GetDocInfo(Serv, Database, ObjCode, Convert.ToInt32(Link));
+            DataSet DocInfo = DocData.GetDocInfo(Serv, Database, ObjCode, Link);
             DocTitle.Text = string.Format("Документ: {0} №{1} от {2}", DocInfo.Tables[0].Rows[0]["name"],
                 DocInfo.Tables[1].Rows[0]["NUMBER"], ((DateTime)DocInfo.Tables[1].Rows[0]["DATE"]).ToShortDateString());
 
-            DataTable SignStatus = DocData.GetSignStatus(Serv, Database, ObjCode, Convert.ToInt32(Link));
+            DataTable SignStatus = DocData.GetSignStatus(Serv, Database, ObjCode, Link);
             if (SignStatus != null)
             {
                 string strTable = string.Format(@"
@@ -58,14 +58,14 @@ namespace Allabex.Web.ArmRuk
                 strTable += "</table>";
                 table_signs.Text = strTable;
 
-                string textToSigning = DocData.GetTextToSigning(Serv, Database, ObjCode, Convert.ToInt32(Link));
+                string textToSigning = DocData.GetTextToSigning(Serv, Database, ObjCode, Link);
                 if (string.IsNullOrEmpty(textToSigning))
                 {
-                    string err = string.Format("Получен пустой текст для подписывания. Сервер={0}, База={1}, Тип={2}, Линк={3}", Serv, Database, ObjCode, Convert.ToInt32(Link));
+                    string err = string.Format("Получен пустой текст для подписывания. Сервер={0}, База={1}, Тип={2}, Линк={3}", Serv, Database, ObjCode, Link);
                     Logger.Error(err);
                     throw new Exception(err);
                 }
-                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(Serv, Database, ObjCode, Convert.ToInt32(Link))) + "';";
+                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(Serv, Database, ObjCode, Link)) + "';";
             }
         }
 

@@ -191,7 +191,6 @@ namespace Allabex.Web.ArmRuk
             //Делаем html документ
             string mapHtml = string.Format("<img src=\"{0}\" id=\"map\" ismap=\"ismap\" width=\"{1}\" height=\"{2}\" onclick=\"mapclick()\" />",
                                             Base.Vars.clientMapPath.Replace("\\", "/"), Width, Height);
-            mapHtml = mapHtml ?? "";
 
             IPhoneMode.Visible = true;
 
