@@ -66,7 +66,7 @@ namespace Allabex.Web.ArmRuk
 
             if (Request.Browser.Cookies && !this.IsPostBack)
             {
-                HttpCookie _client_info = Request.Cookies["userSettings"];
+                HttpCookie _client_info = Request.Cookies[Base.Constants.CookieName];
                 tbUser.Text = _client_info == null ? "" : _client_info.Values["user"];
             }
             tbPassword.TextMode = TextBoxMode.Password;

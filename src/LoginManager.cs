@@ -55,7 +55,7 @@ namespace Allabex.Web.ArmRuk
             if (HttpContext.Current.Request.Browser.Cookies)
             {
                 Logger.Info("Пишем куку");
-                HttpCookie cookie = new HttpCookie("userSettings");
+                HttpCookie cookie = new HttpCookie(Base.Constants.CookieName);
                 cookie.Values.Add("user", name);
                 cookie.Values.Add("server", server);
                 cookie.Values.Add("database", database);

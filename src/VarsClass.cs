@@ -73,7 +73,7 @@ namespace Allabex.Web.ArmRuk
             get
             {
                 return string.Format("server = {0}; uid = {1}; pwd = {2}; database = {3}; Pooling = {4}; Connect Timeout={5}; Application Name={6}; Connection Lifetime=600; Trusted_Connection={7}",
-                Base.Vars.User.SqlServer, Base.Vars.User.Name, Base.Vars.User.Password, Base.Vars.User.DataBase, IsPooling, connectionTimeout, "ARMRUK", ConnectionType);
+                Base.Vars.User.SqlServer, Base.Vars.User.Name, Base.Vars.User.Password, Base.Vars.User.DataBase, IsPooling, connectionTimeout, Base.Constants.AppNameEng, ConnectionType);
             }
         }
 
@@ -82,7 +82,7 @@ namespace Allabex.Web.ArmRuk
             get
             {
                 return string.Format("server = {0}; uid = {1}; pwd = {2}; database = {3}; Pooling = {4}; Connect Timeout={5}; Application Name={6}; Connection Lifetime=600; Trusted_Connection={7}",
-                Base.Vars.SvodServer, Base.Vars.User.Name, Base.Vars.User.Password, Base.Vars.SvodDatabase, IsPooling, connectionTimeout, "ARMRUK", ConnectionType);
+                Base.Vars.SvodServer, Base.Vars.User.Name, Base.Vars.User.Password, Base.Vars.SvodDatabase, IsPooling, connectionTimeout, Base.Constants.AppNameEng, ConnectionType);
             }
         }
 

@@ -153,7 +153,7 @@ namespace Allabex.Web.ArmRuk
 			Type[] types = System.Reflection.Assembly.GetExecutingAssembly().GetTypes();
 			foreach (Type type in types)
 			{
-				if (type.IsClass && type.IsSerializable && type.Namespace.CompareTo("Allabex.Web.ArmRuk") == 0)
+				if (type.IsClass && type.IsSerializable && type.Namespace.CompareTo(Base.Constants.Namespace) == 0)
 				{
 					bool isSerializationSurrogate = false;
 
