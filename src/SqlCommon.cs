@@ -52,8 +52,8 @@ namespace Allabex.Web.ArmRuk
 
         public static void getData(DataSet ds, SqlConnection cn, string repNum, string param, bool squery, string group, object objCode)
         {
-            SqlDataAdapter cmd = new SqlDataAdapter();
-            cmd.AcceptChangesDuringFill = false;
+            SqlDataAdapter da = new SqlDataAdapter();
+            da.AcceptChangesDuringFill = false;
             string qr = Vars.ConnStartSQL + " ";
             if (objCode != null)
             {
@@ -79,14 +79,14 @@ namespace Allabex.Web.ArmRuk
             {
                 qr += " drop table #tFormConsDoc";
             }
-            SqlCommand cmnd = new SqlCommand(qr);
-            cmnd.Connection = cn;
-            cmnd.CommandTimeout = Vars.CommandTimeout;
-            cmnd.CommandType = CommandType.Text;
-            cmd.SelectCommand = cmnd;
+            SqlCommand cmd = new SqlCommand(qr);
+            cmd.Connection = cn;
+            cmd.CommandTimeout = Vars.CommandTimeout;
+            cmd.CommandType = CommandType.Text;
+            da.SelectCommand = cmd;
             if (cn.State != System.Data.ConnectionState.Open) { cn.Open(); }
 
-            cmd.Fill(ds, "data");
+            da.Fill(ds, "data");
 
             cn.Close();
         }

@@ -46,10 +46,10 @@ namespace Allabex.Web.ArmRuk
 	                (select object_var as link from gate where link in(select child_id from t_gate where parent_id={0})) ov
                 where ovv.link=ov.link and ovv.object=dbo.obj_id('SQUERY_USER_VARIANT')
             ", parentLink, baseName);
-                string[] dots = SqlCommon.SplitBase(bases[i]);
-                DataTable t1 = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(dots), query);
+                string[] connParam = SqlCommon.SplitBase(bases[i]);
+                DataTable t1 = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(connParam), query);
                 query = string.Format(@"select link,name,'{1}' as base, 1 as type from s_objects where link in(select object from gate where link in(select child_id from t_gate where parent_id={0}) and node_type='NODE_DOC_ARM')", parentLink, baseName);
-                DataTable t2 = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(dots), query);
+                DataTable t2 = SqlCommon.ExecuteDataTable(SqlCommon.BaseConnectionString(connParam), query);
                 foreach (DataRow r in t2.Rows)
                 {
                     t1.Rows.Add(r.ItemArray);
