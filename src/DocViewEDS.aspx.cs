@@ -85,7 +85,7 @@ namespace Allabex.Web.ArmRuk
                     Logger.Error(text);
                     throw new Exception(text);
                 }
-                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(serv, data, type, link)) + "';";
+                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(text) + "';";
             }
             #endregion
         }

@@ -65,7 +65,7 @@ namespace Allabex.Web.ArmRuk
                     Logger.Error(err);
                     throw new Exception(err);
                 }
-                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(DocData.GetTextToSigning(Serv, Database, ObjCode, Link)) + "';";
+                Text0.Text = "var text0='" + HttpUtility.JavaScriptStringEncode(textToSigning) + "';";
             }
         }
 
